@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class CapeGlidingTrigger : MonoBehaviour
+{
+	[SerializeField]
+	CapeGlidingControl m_capeGlidingControl;
+
+	public AudioSource m_audioSource;
+
+	/// <summary>
+	/// Entering without the cape only plays a sound; with it, the control is enabled before gliding
+	/// starts so its Update and FixedUpdate run.
+	/// </summary>
+	void OnTriggerEnter(Collider other)
+	{
+        Debug.Log("CAPE GLIDING START"); 
+
+		if (!GaymeVariables.HasCape)
+		{
+			m_audioSource.Play();
+		}
+		else
+		{
+			m_capeGlidingControl.enabled = true;
+			m_capeGlidingControl.EnableCapeGliding();
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+///////////////////////////////////////////////////////////////////////////////
+namespace Gestures
+{
+/// <summary>
+/// An advanced scale gesture interpreter.
+/// </summary>
+public class AdvancedScaleGestureInterpreter : MonoBehaviour {
+
+	#region MonoBehaviour members
+	/// <summary>
+	/// Start this instance.
+	/// </summary>
+	void Start () {
+	
+	}
+
+	/// <summary>
+	/// Update this instance.
+	/// </summary>
+	void Update () {
+	
+	}
+	#endregion MonoBehaviour members
+}
+}
