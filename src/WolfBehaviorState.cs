@@ -1,0 +1,15 @@
+/// <summary>
+/// The wolf's states; each but None and Idle runs as one coroutine of WolfBehavior.
+/// </summary>
+public enum WolfBehaviorState
+{
+    None,
+    Idle,
+    Hidden,
+    PatrollingInArea,
+    PerformingAggressiveAttack,
+    SearchingForSuddenAppearance,
+    SneakingTowardsThePlayer,
+    GetHit,
+    FleeOrRunAway
+}

@@ -1,0 +1,36 @@
+// Stand-in for the engine's UI types (UnityEngine.UI and the RectTransform and GUIText of
+// UnityEngine): they keep the values the scripts set.
+namespace UnityEngine
+{
+    public class RectTransform : Transform { }
+
+    public class GUIText : Behaviour
+    {
+        public string text = "";
+        public Material material = new Material(Shader.Find("GUI/Text Shader"));
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        public Color color = Color.white;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture;
+    }
+
+    public class Image : Graphic
+    {
+        public float fillAmount = 1f;
+    }
+}
