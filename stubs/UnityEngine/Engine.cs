@@ -114,9 +114,10 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
+        /// <summary>Physics messages reach disabled scripts too, as in the engine.</summary>
         internal static void SendToObject(GameObject go, string name, params object[] args)
         {
-            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) if (IsLive(mb)) Send(mb, name, args);
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) if (!mb.m_destroyed && go.activeInHierarchy) Send(mb, name, args);
         }
 
         internal static void ComponentAdded(Component c)
