@@ -101,6 +101,7 @@ public class CurveTests : GameTest
 
         var lr = new GameObject("line").AddComponent<LineRenderer>();
         curve.SetLineRendererVertices(lr, 2);
+        Assert.Equal(7, lr.positionCount);
         Near(pts[0], lr.GetPosition(0));
         Near(pts[3], lr.GetPosition(lr.positionCount - 1));
     }

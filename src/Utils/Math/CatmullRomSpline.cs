@@ -118,13 +118,9 @@ namespace Utils.Math
         {
             SetLineRendererVertices(lr, 10);
         }
-        /// <summary>
-        /// The vertex count is based on the stored count including the phantom points, so it gives
-        /// more vertices than the real spans need.
-        /// </summary>
         public void SetLineRendererVertices(LineRenderer lr, int subdivisionFactor)
         {
-            int endIndex = m_controlPoints.Length - 1;
+            int endIndex = m_controlPoints.Length - 3;
             int vertexCount = endIndex * subdivisionFactor + 1;
             lr.SetVertexCount(vertexCount);
             for (int i = 0; i < vertexCount; i++)
