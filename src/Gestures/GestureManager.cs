@@ -1057,9 +1057,9 @@ public class GestureManager : MonoBehaviour
 		if (m_fingerData[fingerId].m_totalDist > m_tapDistPx) {
 			// This runs once, on the first frame past the tap distance. It moves the start back so
 			// the drag begins at the previous frame's position rather than at the press point.
-			if(m_fingerData[fingerId].m_gestureType <= GestureType.Uncertain) {
+			if(m_fingerData[fingerId].m_gestureType <= GestureType.Press) {
 				// fix the beginning positions as this qualifies as a gesture that the user sees as a drag (e.g. a soft swipe)
-				m_fingerData[fingerId].m_beginPos -= m_fingerData[fingerId].m_deltaPos;
+				m_fingerData[fingerId].m_beginPos = m_fingerData[fingerId].m_currentPos - m_fingerData[fingerId].m_deltaPos;
 				// After that move, the total equals the last frame's delta. For example, a start
 				// at (0,0), then (5,0), then (20,0) gives a new start of (5,0) and a total of 15.
 				m_fingerData[fingerId].m_totalDistX = m_fingerData[fingerId].m_deltaDistX;
