@@ -204,5 +204,6 @@ public class ItemSpawnManager : MonoBehaviour
         }
 
         m_candleSceneObject.SetActive(true);
+        GaymeVariables.HasLight = true;
     }
 }
