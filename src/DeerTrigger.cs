@@ -147,6 +147,7 @@ public class DeerTrigger : MonoBehaviour
                 target = target * Quaternion.Euler(90, 0, 0) * Quaternion.Euler(0, -90, 0);
 
                 m_headBone.rotation = Quaternion.RotateTowards(m_headBone.rotation, target, 180.0f * Time.deltaTime);
+                lookingAtPlayerCurFrame = true;
             }
             else if(lookingAtPlayerLastFrame)
             {
@@ -163,8 +164,6 @@ public class DeerTrigger : MonoBehaviour
                 }
             }
 
-            // lookingAtPlayerCurFrame is never set to true, so the lerp back to the original pose
-            // never runs.
             lookingAtPlayerLastFrame = lookingAtPlayerCurFrame;
             yield return null;
         }
@@ -183,9 +182,8 @@ public class DeerTrigger : MonoBehaviour
         }
         
         m_animator.enabled = true;
-        // Writes the saved local values to the world rotation and position.
-        m_headBone.rotation = m_headBoneInitialRot;
-        m_headBone.position = m_headBoneInitialPos;
+        m_headBone.localRotation = m_headBoneInitialRot;
+        m_headBone.localPosition = m_headBoneInitialPos;
         m_lookingAtPlayer = false;
     }
 
