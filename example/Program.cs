@@ -38,7 +38,8 @@ public static class Program
         Input.SetMouseButton(0, false);
         Say("a press held on the page starts the checkpoint transition");
         Engine.RunUntil(() => !s_scene.Transition.IsInTransition, 3f);
-        Say("the player stands at " + s_scene.Player.transform.position + ", menu shown: " + s_scene.Menu.activeSelf);
+        Say("the player stands at " + s_scene.Player.transform.position + ", menu shown: " + s_scene.Menu.activeSelf
+            + ", next-checkpoint arrow shown: " + s_scene.Indicator.m_indicator.gameObject.activeSelf);
 
         for (int reached = 1; reached <= 2; ++reached)
         {
@@ -46,7 +47,8 @@ public static class Program
             Input.SetAxis("Vertical", 1f);
             Engine.RunUntil(() => s_scene.CheckpointManager.GetNextCheckpoint() != next, 10f);
             Input.SetAxis("Vertical", 0f);
-            Say("checkpoint " + next.name + " reached at " + s_scene.Player.transform.position);
+            Say("checkpoint " + next.name + " reached at " + s_scene.Player.transform.position + ", screenshot saved: "
+                + (next.m_screenShot != null) + ", next: " + s_scene.CheckpointManager.GetNextCheckpoint().name);
         }
 
         var water = new GameObject("Lake") { tag = "Water" };
@@ -56,11 +58,13 @@ public static class Program
         Engine.RunUntil(() => s_scene.Menu.activeSelf, 5f);
         Input.SetAxis("Vertical", 0f);
         Say("fell into the water: back at the book on page " + s_scene.Book.ActivePageIndex
-            + " (" + s_scene.Book.GetCheckpointForActivePage().m_backToBookReason + "), death page: " + s_scene.Book.IsFatalityPageCheckpoint);
+            + " (" + s_scene.Book.GetCheckpointForActivePage().m_backToBookReason + "), death page: " + s_scene.Book.IsFatalityPageCheckpoint
+            + ", narration: " + s_scene.Managers.GetComponent<AudioSource>().clip.name);
 
         Engine.Run(3.5f);
         Hold(KeyCode.Alpha1);
         Engine.Run(0.6f);
-        Say("key 1 flips back a page: page " + s_scene.Book.ActivePageIndex + ", death page: " + s_scene.Book.IsFatalityPageCheckpoint);
+        Say("key 1 flips back a page: page " + s_scene.Book.ActivePageIndex + ", death page: " + s_scene.Book.IsFatalityPageCheckpoint
+            + ", showing " + s_scene.Book.m_textImage.texture.name);
     }
 }

@@ -72,14 +72,15 @@ public class CheckpointManager : MonoBehaviour {
 
 	
     /// <summary>
-    /// Depth-first walk that adds every checkpoint reachable from cp. A cycle that does not pass
-    /// through the start checkpoint never ends, so ValidateCheckpoints only catches cycles back to
-    /// the start.
+    /// Depth-first walk that adds every checkpoint reachable from cp, each once, so a cycle ends
+    /// the walk instead of recursing forever.
     /// </summary>
     void GatherReferencedCheckpoints( Checkpoint cp )
     {
         foreach(Checkpoint c in cp.m_nextValidCheckpoints)
         {
+            if (m_visitedCheckpoints.Contains(c))
+                continue;
             m_visitedCheckpoints.Add(c);
             GatherReferencedCheckpoints(c);
         }
