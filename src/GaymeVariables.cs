@@ -50,7 +50,7 @@ public static class GaymeVariables
             case "Wolf":
                 return BackToBookReason.DeadWolf;
             case "Finale":
-                return HasDawn ?
+                return HasModifiedTime ?
                     BackToBookReason.GameOverGoodEnding : BackToBookReason.GameOverBadEnding;
             default:
                 return BackToBookReason.IHaveNoIdeaWhatImDoing;

@@ -291,8 +291,8 @@ public class KitchenScene : MonoBehaviour
 
         Debug.Log("9.");
 
-        // State is read once before the loop and not refreshed inside it, so only slamming or the
-        // kill distance ends the loop once it is entered.
+        // The state is read again each frame, so the attack ending back in IDLE without a slam
+        // also ends the loop.
         AnimatorStateInfo curState = m_animator.GetCurrentAnimatorStateInfo(0);
         bool hasSlammedDoor = false;
         while (ANI_IDLE != curState.fullPathHash && !hasSlammedDoor)
@@ -326,6 +326,7 @@ public class KitchenScene : MonoBehaviour
                 break;
             }
             yield return null;
+            curState = m_animator.GetCurrentAnimatorStateInfo(0);
         }
 
         if (hasSlammedDoor)
