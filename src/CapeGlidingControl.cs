@@ -40,7 +40,7 @@ public class CapeGlidingControl : MonoBehaviour
 
 	float m_counterForce;
 
-	void Start()
+	void Awake()
 	{
 		m_rigidbody.detectCollisions = false;
 		m_rigidbody.isKinematic = true;
