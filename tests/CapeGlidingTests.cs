@@ -141,7 +141,7 @@ public class CapeGlidingTests : GameTest
         s.Player.transform.rotation = Quaternion.Euler(0, 0, 87);
         Engine.Step();
         Assert.False(GaymeVariables.IsCapeGliding);
-        Assert.Null(glider.m_audioSource.clip == glider.m_dyingAudioClip ? "dying before a contact" : null);
+        Assert.NotSame(glider.m_dyingAudioClip, glider.m_audioSource.clip);   // waits for a contact
 
         Assert.True(BackInBook());
         Assert.Contains("TransitionManager GoToMenu: reason DeadCapeGliding", Log);
