@@ -116,6 +116,7 @@ public class WolfBehavior : MonoBehaviour {
 
 	void Update() {
 		CalcDistToPlayer();
+		SortColliders();
 
 		CalcSpeed ();
 		// The Animator's navSpeed follows the measured motion, so teleports and root motion also
@@ -202,8 +203,8 @@ public class WolfBehavior : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Index n follows the current list order. Nothing here sorts the list, so the order is
-	/// whatever SortColliders or the trigger events left. An index past the end returns null.
+	/// Index n follows the list order that SortColliders gives each Update. An index past the end
+	/// returns null.
 	/// </summary>
 	private Collider GetNthNearestColliderTowardsPlayer(int n = 0) {
 		if (n >= m_collidersInRange.Count) {
@@ -252,13 +253,14 @@ public class WolfBehavior : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Offsets from the tree centre towards the player by the x half-extent of its bounds. A tree 1
-	/// unit wide gives a point 0.5 units from its centre.
+	/// Offsets from the tree centre away from the player by the x half-extent of its bounds, so the
+	/// tree stands between the wolf and the player. A tree 1 unit wide gives a point 0.5 units from
+	/// its centre.
 	/// </summary>
 	private Vector3 GetPositionAtTheBackSideOfCollider(Collider collider) {
 		Vector3 playerToCollider = GetDirectionFromColliderToPlayer(collider);
 
-		return collider.transform.position + playerToCollider * collider.bounds.extents.x;
+		return collider.transform.position - playerToCollider * collider.bounds.extents.x;
 	}
 
 	private void SwitchWolfStateTo(WolfBehaviorState targetState) {
@@ -278,6 +280,7 @@ public class WolfBehavior : MonoBehaviour {
 
 	private void EnableWolf() {
 		m_navAgent.enabled = true;
+		m_navAgent.Resume();
 	}
 
 	/// <summary>
@@ -792,7 +795,8 @@ public class WolfBehavior : MonoBehaviour {
 
 			PlayFirstAudioClipThenLoopSecond(m_spawnAudioClip, m_walkingAudioClip);
 
-			SetDataAndSwitchToState(new WolfVR.WolfAggressiveAttackData {m_maxDist = 30.0f }, WolfBehaviorState.PerformingAggressiveAttack);
+			if (!m_endCurrentBehavior)
+				SetDataAndSwitchToState(new WolfVR.WolfAggressiveAttackData {m_maxDist = 30.0f }, WolfBehaviorState.PerformingAggressiveAttack);
 		} else {
 			Debug.LogError("Failed to spawn wolf. Couldn't find a suitable position.");
 		}
@@ -853,10 +857,12 @@ public class WolfBehavior : MonoBehaviour {
 				}	
 			}
 
+			--nHides;
 
 		}
 
-		SetDataAndSwitchToState(null, WolfBehaviorState.FleeOrRunAway);
+		if (!m_endCurrentBehavior)
+			SetDataAndSwitchToState(null, WolfBehaviorState.FleeOrRunAway);
 
 		--m_numCoroutinesRunning;
 	}
@@ -989,7 +995,8 @@ public class WolfBehavior : MonoBehaviour {
 		}
 
 
-		SetDataAndSwitchToState(null, WolfBehaviorState.FleeOrRunAway);
+		if (!m_endCurrentBehavior)
+			SetDataAndSwitchToState(null, WolfBehaviorState.FleeOrRunAway);
 
 		Debug.Log("PerformAggressiveAttack END");
 
@@ -1140,7 +1147,8 @@ public class WolfBehavior : MonoBehaviour {
 		m_navAgent.Stop();
 
 
-		SetDataAndSwitchToState(null, WolfBehaviorState.Hidden);
+		if (!m_endCurrentBehavior)
+			SetDataAndSwitchToState(null, WolfBehaviorState.Hidden);
 
 
 		Debug.Log("FleeOrRunAway END");

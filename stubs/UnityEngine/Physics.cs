@@ -173,7 +173,7 @@ namespace UnityEngine
                     now.Add(new KeyValuePair<Collider, Collider>(a, b));
                 }
             foreach (var p in s_touching.Where(p => !now.Contains(p)).ToArray())
-                if (p.Key.isTrigger || p.Value.isTrigger) Message(p, "OnTriggerExit", false);
+                if (p.Key.isTrigger || p.Value.isTrigger) Message(p, "OnTriggerExit", true);
             foreach (var p in now.Where(p => !s_touching.Contains(p)).ToArray())
                 Message(p, p.Key.isTrigger || p.Value.isTrigger ? "OnTriggerEnter" : "OnCollisionEnter", p.Key.isTrigger || p.Value.isTrigger);
             s_touching = now;
