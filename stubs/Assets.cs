@@ -19,7 +19,7 @@ public class PostEffectsBaseCS : MonoBehaviour
     {
         if (s == null) { Debug.Log("Missing shader in " + ToString()); enabled = false; return null; }
         if (m2Create != null && m2Create.shader == s) return m2Create;
-        return new Material(s) { hideFlags = HideFlags.DontSave };
+        return new Material(s);
     }
 
     protected void ReportAutoDisable()
@@ -43,22 +43,16 @@ public class MeshCombineUtility
     public static Mesh Combine(MeshInstance[] combines, bool generateStrips)
     {
         var vertices = new List<Vector3>();
-        var normals = new List<Vector3>();
-        var uv = new List<Vector2>();
         var triangles = new List<int>();
         foreach (MeshInstance c in combines)
         {
             if (c.mesh == null) continue;
             int offset = vertices.Count;
             foreach (Vector3 v in c.mesh.vertices) vertices.Add(c.transform.MultiplyPoint3x4(v));
-            foreach (Vector3 n in c.mesh.normals) normals.Add(c.transform.MultiplyVector(n).normalized);
-            uv.AddRange(c.mesh.uv);
             foreach (int t in c.mesh.GetTriangles(c.subMeshIndex)) triangles.Add(t + offset);
         }
         var mesh = new Mesh { name = "Combined Mesh" };
         mesh.vertices = vertices.ToArray();
-        mesh.normals = normals.ToArray();
-        mesh.uv = uv.ToArray();
         mesh.triangles = triangles.ToArray();
         return mesh;
     }

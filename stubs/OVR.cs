@@ -62,25 +62,10 @@ public class OVRPlayerController : MonoBehaviour
     }
 }
 
-/// <summary>Fades from fadeColor to clear over fadeTime each time it is enabled.</summary>
+/// <summary>Keeps the colour it fades from when it is enabled.</summary>
 public class OVRScreenFade : MonoBehaviour
 {
-    public float fadeTime = 2f;
     public Color fadeColor = Color.black;
-    public float currentAlpha { get; private set; }
-
-    void OnEnable() { StartCoroutine(FadeIn()); }
-    IEnumerator FadeIn()
-    {
-        float elapsed = 0f;
-        currentAlpha = 1f;
-        while (elapsed < fadeTime)
-        {
-            yield return null;
-            elapsed += Time.deltaTime;
-            currentAlpha = 1f - Mathf.Clamp01(elapsed / fadeTime);
-        }
-    }
 }
 
 /// <summary>Sits on an eye camera and raises OnCustomPostRender after it renders.</summary>

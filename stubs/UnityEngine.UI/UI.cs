@@ -16,7 +16,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public class Text : Graphic
@@ -27,10 +26,5 @@ namespace UnityEngine.UI
     public class RawImage : Graphic
     {
         public Texture texture;
-    }
-
-    public class Image : Graphic
-    {
-        public float fillAmount = 1f;
     }
 }

@@ -11,10 +11,8 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash;
-        public int shortNameHash;
         public float normalizedTime;
         public float length;
-        public bool IsName(string name) { return Animator.StringToHash(name) == fullPathHash || Animator.StringToHash(name) == shortNameHash; }
     }
 
     /// <summary>What the controller asset would give: states by full path name.</summary>
@@ -60,7 +58,6 @@ namespace UnityEngine
         readonly HashSet<int> m_triggers = new HashSet<int>();
         readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
         readonly Dictionary<int, bool> m_bools = new Dictionary<int, bool>();
-        public float speed = 1f;
 
         public AnimatorTable table
         {
@@ -89,19 +86,15 @@ namespace UnityEngine
         public void SetBool(string name, bool v) { m_bools[StringToHash(name)] = v; }
         public void SetBool(int id, bool v) { m_bools[id] = v; }
         public bool GetBool(string name) { bool v; return m_bools.TryGetValue(StringToHash(name), out v) && v; }
-        /// <summary>Whether a trigger is set and not yet taken by a transition.</summary>
-        public bool IsTriggerSet(string name) { return m_triggers.Contains(StringToHash(name)); }
         /// <summary>The current state's full path name.</summary>
         public string CurrentStateName { get { string n = null; if (m_table != null) m_table.m_names.TryGetValue(m_state, out n); return n; } }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
             float len = Length(m_state);
-            string n = CurrentStateName ?? "";
             return new AnimatorStateInfo
             {
                 fullPathHash = m_state,
-                shortNameHash = StringToHash(n.Substring(n.LastIndexOf('.') + 1)),
                 length = len,
                 normalizedTime = len > 0 ? m_stateTime / len : 1f
             };
@@ -121,7 +114,7 @@ namespace UnityEngine
                     m_state = t.Value.Value; m_stateTime = 0;
                     return;
                 }
-            m_stateTime += dt * speed;
+            m_stateTime += dt;
             int next;
             if (m_stateTime >= Length(m_state) && m_table.m_then.TryGetValue(m_state, out next))
             {
@@ -135,8 +128,7 @@ namespace UnityEngine
     {
         Vector3 m_destination;
         bool m_hasDestination, m_stopped;
-        public float speed = 3.5f, baseOffset, acceleration = 8f, angularSpeed = 120f, stoppingDistance;
-        public bool updateRotation = true;
+        public float speed = 3.5f, baseOffset;
         public Vector3 velocity { get; private set; }
         public bool pathPending { get { return false; } }
         public Vector3 destination { get { return m_destination; } set { SetDestination(value); } }
@@ -145,7 +137,6 @@ namespace UnityEngine
         public bool isStopped { get { return m_stopped; } set { m_stopped = value; } }
         public void Stop() { m_stopped = true; velocity = Vector3.zero; }
         public void Resume() { m_stopped = false; }
-        public bool Warp(Vector3 position) { transform.position = position; return true; }
         static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0, v.z); }
 
         internal void Advance(float dt)
@@ -154,11 +145,11 @@ namespace UnityEngine
             if (!enabled || m_stopped || !m_hasDestination) return;
             Vector3 to = Flat(m_destination - transform.position);
             float dist = to.magnitude;
-            if (dist <= Mathf.Max(stoppingDistance, 1e-4f)) return;
+            if (dist <= 1e-4f) return;
             Vector3 step = to / dist * Mathf.Min(speed * dt, dist);
             transform.position += step;
             velocity = dt > 0 ? step / dt : Vector3.zero;
-            if (updateRotation) transform.rotation = Quaternion.LookRotation(to);
+            transform.rotation = Quaternion.LookRotation(to);
         }
     }
 }

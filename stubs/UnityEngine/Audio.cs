@@ -14,12 +14,11 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend;
-        public bool loop, playOnAwake = true, mute;
+        public float volume = 1f, spatialBlend;
+        public bool loop;
         float m_startedAt = float.NaN;
         public void Play() { m_startedAt = Time.time; }
         public void Stop() { m_startedAt = float.NaN; }
-        public void PlayOneShot(AudioClip c) { clip = c; Play(); }
         public bool isPlaying
         {
             get

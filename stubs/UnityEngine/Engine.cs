@@ -24,7 +24,7 @@ namespace UnityEngine
             foreach (GameObject go in s_objects.ToArray()) if (go.m_transform.parent == null) DestroyNow(go);
             s_objects.Clear(); s_coroutines.Clear(); s_toDestroy.Clear();
             Time.time = 0; Time.deltaTime = 0; Time.timeScale = 1; Time.frameCount = 0;
-            Input.Reset(); Physics.Reset(); Application.loadedLevel = -1; Application.levelRequested = null;
+            Input.Reset(); Physics.Reset(); Application.loadedLevel = -1;
             Screen.dpi = 0;
         }
 
@@ -348,8 +348,6 @@ namespace UnityEngine
     {
         /// <summary>Set by the host; 0 when the screen reports none.</summary>
         public static float dpi { get; set; }
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -367,7 +365,6 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message + ""); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.ToString()); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -384,11 +381,8 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         internal static void Raise(string message, LogType type) { var h = logMessageReceived; if (h != null) h(message, "", type); }
 
-        /// <summary>The level last asked for (index), or -1.</summary>
+        /// <summary>The level last asked for, or -1.</summary>
         public static int loadedLevel { get; internal set; } = -1;
-        /// <summary>The level last asked for, by index or name.</summary>
-        public static string levelRequested { get; internal set; }
-        public static void LoadLevel(int index) { loadedLevel = index; levelRequested = index.ToString(); }
-        public static void LoadLevel(string name) { levelRequested = name; }
+        public static void LoadLevel(int index) { loadedLevel = index; }
     }
 }

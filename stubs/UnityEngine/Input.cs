@@ -42,11 +42,8 @@ namespace UnityEngine
         static bool Down(string id) { return s_now.Contains(id) && !s_prev.Contains(id); }
         static bool Up(string id) { return !s_now.Contains(id) && s_prev.Contains(id); }
 
-        public static bool GetKey(KeyCode key) { return s_now.Contains(Key(key)); }
-        public static bool GetKey(string name) { return s_now.Contains(Key(name)); }
         public static bool GetKeyDown(KeyCode key) { return Down(Key(key)); }
         public static bool GetKeyDown(string name) { return Down(Key(name)); }
-        public static bool GetKeyUp(KeyCode key) { return Up(Key(key)); }
         public static bool GetMouseButton(int button) { return s_now.Contains("mouse:" + button); }
         public static bool GetMouseButtonDown(int button) { return Down("mouse:" + button); }
         public static bool GetMouseButtonUp(int button) { return Up("mouse:" + button); }

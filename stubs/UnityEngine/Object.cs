@@ -15,7 +15,6 @@ namespace UnityEngine
         string m_name = "";
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
-        public int GetInstanceID() { return m_id; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -32,8 +31,6 @@ namespace UnityEngine
 
         /// <summary>Destroys at the end of the frame, or once t seconds of game time have passed.</summary>
         public static void Destroy(Object obj, float t = 0f) { Engine.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
         public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }
@@ -113,15 +110,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() { return m_components.Where(c => !c.m_destroyed && c is T).Cast<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
         public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren<Component>(false).Where(type.IsInstanceOfType).ToArray(); }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
@@ -136,8 +124,7 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) { return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
+        public static GameObject FindGameObjectWithTag(string tag) { return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
     }
 
     public class Component : Object
@@ -153,7 +140,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public Component[] GetComponentsInChildren(Type type) { return m_gameObject.GetComponentsInChildren(type); }
         internal virtual void CopyState(Component source) { }
@@ -172,7 +158,6 @@ namespace UnityEngine
                 if (gameObject != null && gameObject.activeInHierarchy && !m_destroyed) Engine.EnabledChanged(this, value);
             }
         }
-        public bool isActiveAndEnabled { get { return m_enabled && gameObject.activeInHierarchy; } }
     }
 
     public class Coroutine : YieldInstruction
@@ -193,18 +178,7 @@ namespace UnityEngine
         internal bool m_awoken, m_started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = Engine.FindMessage(GetType(), methodName);
-            return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_coroutines) if (c.m_stack.Contains(routine)) c.m_done = true;
-        }
         public void StopAllCoroutines() { foreach (Coroutine c in m_coroutines) c.m_done = true; }
-        public static void print(object message) { Debug.Log(message); }
         internal override void CopyState(Component source) { m_coroutines = new List<Coroutine>(); m_awoken = false; m_started = false; }
     }
 

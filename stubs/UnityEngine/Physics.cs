@@ -72,29 +72,19 @@ namespace UnityEngine
     public class CapsuleCollider : Collider
     {
         public float radius = 0.5f, height = 2f;
-        public int direction = 1;
         protected override Vector3 LocalSize
         {
             get
             {
                 Vector3 s = Vector3.one * radius * 2f;
-                s[direction] = Mathf.Max(height, radius * 2f);
+                s.y = Mathf.Max(height, radius * 2f);
                 return s;
             }
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        protected override Vector3 LocalSize
-        {
-            get { var f = GetComponent<MeshFilter>(); return f != null && f.sharedMesh != null ? f.sharedMesh.bounds.size : Vector3.one; }
-        }
-    }
-
     public class CharacterController : CapsuleCollider
     {
-        public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
         /// <summary>Moves the transform by motion; nothing blocks it.</summary>
         public CollisionFlags Move(Vector3 motion)
@@ -111,7 +101,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1f, drag, angularDrag = 0.05f;
         public bool useGravity = true, isKinematic, detectCollisions = true;
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
@@ -121,13 +110,13 @@ namespace UnityEngine
             if (isKinematic) return;
             switch (mode)
             {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Force:
                 case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
+                case ForceMode.Impulse:
                 case ForceMode.VelocityChange: velocity += force; break;
             }
         }
-        /// <summary>Adds the force and the torque it gives about the body's position (unit inertia).</summary>
+        /// <summary>Adds the force and the torque it gives about the body's position (unit mass and inertia).</summary>
         public void AddForceAtPosition(Vector3 force, Vector3 at, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -135,9 +124,9 @@ namespace UnityEngine
             Vector3 torque = Vector3.Cross(at - transform.position, force);
             switch (mode)
             {
-                case ForceMode.Force: angularVelocity += torque / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Force:
                 case ForceMode.Acceleration: angularVelocity += torque * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: angularVelocity += torque / mass; break;
+                case ForceMode.Impulse:
                 case ForceMode.VelocityChange: angularVelocity += torque; break;
             }
         }
@@ -145,8 +134,7 @@ namespace UnityEngine
         {
             if (isKinematic || !gameObject.activeInHierarchy) return;
             if (useGravity) velocity += Physics.gravity * dt;
-            velocity *= Mathf.Clamp01(1f - drag * dt);
-            angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+            angularVelocity *= Mathf.Clamp01(1f - 0.05f * dt);
             transform.position += velocity * dt;
             float w = angularVelocity.magnitude;
             if (w > 1e-6f) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
@@ -217,10 +205,6 @@ namespace UnityEngine
                 if (!found || h.distance < hitInfo.distance) { hitInfo = h; found = true; }
             }
             return found;
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
         }
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = -1)
         {

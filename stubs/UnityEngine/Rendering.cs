@@ -26,22 +26,19 @@ namespace UnityEngine
         public int renderQueue = 2000;
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { shader = source.shader; renderQueue = source.renderQueue; name = source.name; m_props = new Dictionary<string, object>(source.m_props); }
-        public HideFlags hideFlags { get; set; }
 
         T Get<T>(string n, T fallback) { object v; return m_props.TryGetValue(n, out v) && v is T ? (T)v : fallback; }
-        public bool HasProperty(string n) { return m_props.ContainsKey(n); }
         public void SetFloat(string n, float v) { m_props[n] = v; }
         public float GetFloat(string n) { return Get(n, 0f); }
         public void SetColor(string n, Color v) { m_props[n] = v; }
         public Color GetColor(string n) { return Get(n, Color.white); }
         public void SetVector(string n, Vector4 v) { m_props[n] = v; }
-        public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
         public void SetTexture(string n, Texture v) { m_props[n] = v; }
         public Texture GetTexture(string n) { return Get<Texture>(n, null); }
         public void SetTextureOffset(string n, Vector2 v) { m_props[n + "_ST.offset"] = v; }
         public Vector2 GetTextureOffset(string n) { return Get(n + "_ST.offset", Vector2.zero); }
         public void SetTextureScale(string n, Vector2 v) { m_props[n + "_ST.scale"] = v; }
-        public Vector2 GetTextureScale(string n) { return Get(n + "_ST.scale", Vector2.one); }
+        public Vector2 GetTextureScale(string n) { return Get(n + "_ST.scale", new Vector2(1, 1)); }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
@@ -49,7 +46,6 @@ namespace UnityEngine
         public bool SetPass(int pass) { return true; }
     }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
     public enum DepthTextureMode { None = 0, Depth = 1 }
@@ -62,17 +58,14 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color[] m_pixels;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
-            this.width = width; this.height = height; m_pixels = new Color[width * height];
+            this.width = width; this.height = height;
         }
         /// <summary>Copies the active render texture's pixels (all clear here: nothing is rendered).</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public Color GetPixel(int x, int y) { return m_pixels[y * width + x]; }
-        public void SetPixel(int x, int y, Color c) { m_pixels[y * width + x] = c; }
     }
 
     public class RenderTexture : Texture
@@ -92,11 +85,6 @@ namespace UnityEngine
             return rt;
         }
         public static void ReleaseTemporary(RenderTexture rt) { if (rt != null) rt.m_inUse = false; }
-        /// <summary>How many temporary textures are handed out and not released.</summary>
-        public static int TemporaryInUse { get { return s_pool.Count(t => t.m_inUse); } }
-        public void Release() { }
-        public bool Create() { return true; }
-        public bool IsCreated() { return true; }
     }
 
     public class Renderer : Component
@@ -125,19 +113,14 @@ namespace UnityEngine
             get { Material[] m = materials; return m.Length > 0 ? m[0] : null; }
             set { Material[] m = materials; if (m.Length == 0) m = new Material[1]; m[0] = value; m_own = m; }
         }
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         internal override void CopyState(Component source) { m_own = null; }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
-        public Vector3[] normals = new Vector3[0];
-        public Vector2[] uv = new Vector2[0];
-        public Color[] colors = new Color[0];
         List<int[]> m_sub = new List<int[]> { new int[0] };
         public int subMeshCount
         {
@@ -146,21 +129,6 @@ namespace UnityEngine
         }
         public int[] triangles { get { return m_sub.SelectMany(t => t).ToArray(); } set { m_sub = new List<int[]> { value }; } }
         public int[] GetTriangles(int submesh) { return m_sub[submesh]; }
-        public void SetTriangles(int[] tris, int submesh) { m_sub[submesh] = tris; }
-        public int vertexCount { get { return vertices.Length; } }
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-                var b = new Bounds(vertices[0], Vector3.zero);
-                foreach (Vector3 v in vertices) b.Encapsulate(v);
-                return b;
-            }
-        }
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; m_sub = new List<int[]> { new int[0] }; }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
@@ -172,13 +140,10 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_positions = new Vector3[0];
-        public bool useWorldSpace = true;
         public int positionCount { get { return m_positions.Length; } set { System.Array.Resize(ref m_positions, value); } }
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_positions[index]; }
-        public void SetWidth(float start, float end) { }
-        public void SetColors(Color start, Color end) { }
     }
 
     public class Camera : Behaviour
@@ -188,11 +153,8 @@ namespace UnityEngine
         public int cullingMask = -1;
         public float farClipPlane = 1000f, nearClipPlane = 0.3f, fieldOfView = 60f;
         public Rect pixelRect = new Rect(0, 0, 1920, 1080);
-        public Color backgroundColor;
         public DepthTextureMode depthTextureMode;
         public float aspect { get { return pixelRect.height == 0 ? 1 : pixelRect.width / pixelRect.height; } }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         /// <summary>Perspective projection: (0,0) bottom left, (1,1) top right, z the distance along forward.</summary>
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
@@ -201,25 +163,21 @@ namespace UnityEngine
             if (Mathf.Abs(l.z) < 1e-6f) return new Vector3(0.5f, 0.5f, l.z);
             return new Vector3(0.5f + l.x / (l.z * t * aspect) * 0.5f, 0.5f + l.y / (l.z * t) * 0.5f, l.z);
         }
-        public void Render() { }
     }
-
-    public enum LightType { Spot, Directional, Point }
 
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1f, range = 10f;
-        public LightType type = LightType.Point;
-    }
+        public float intensity = 1f;
 
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3 }
+    }
 
     public static class RenderSettings
     {
-        public static Color ambientSkyColor, ambientLight, fogColor;
-        public static float ambientIntensity = 1f, fogStartDistance, fogEndDistance = 300f, fogDensity;
-        public static bool fog;
+        public static Color ambientSkyColor, fogColor;
+        public static float ambientIntensity = 1f, fogStartDistance, fogEndDistance = 300f;
+
+
         public static Material skybox;
     }
 
@@ -244,12 +202,8 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; }
-        public static Matrix4x4 matrix { get; set; }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
         public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
     }

@@ -5,6 +5,5 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static void LoadScene(int sceneBuildIndex) { Application.LoadLevel(sceneBuildIndex); }
-        public static void LoadScene(string sceneName) { Application.LoadLevel(sceneName); }
     }
 }
