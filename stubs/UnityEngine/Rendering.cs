@@ -33,6 +33,7 @@ namespace UnityEngine
         public void SetColor(string n, Color v) { m_props[n] = v; }
         public Color GetColor(string n) { return Get(n, Color.white); }
         public void SetVector(string n, Vector4 v) { m_props[n] = v; }
+        public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
         public void SetTexture(string n, Texture v) { m_props[n] = v; }
         public Texture GetTexture(string n) { return Get<Texture>(n, null); }
         public void SetTextureOffset(string n, Vector2 v) { m_props[n + "_ST.offset"] = v; }
