@@ -53,7 +53,7 @@ public class OVRPlayerController : MonoBehaviour
     public void SetHaltUpdateMovement(bool haltUpdateMovement) { m_haltUpdateMovement = haltUpdateMovement; }
     public bool HaltUpdateMovement { get { return m_haltUpdateMovement; } }
 
-    protected virtual void Update()
+    void Update()
     {
         var controller = GetComponent<CharacterController>();
         if (m_haltUpdateMovement || controller == null || !controller.enabled) return;

@@ -6,8 +6,6 @@ using Xunit;
 
 public class CurveTests : GameTest
 {
-    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 1e-4f, expected + " != " + actual); }
-
     static readonly Vector3[] Arc = { new Vector3(0, 0, 0), new Vector3(1, 2, 0), new Vector3(2, 0, 0) };
 
     /// <summary>Builds the designer with its markers in the scene, gathers them as the editor does, runs a frame.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Starts each test on a fresh world: no objects, time at 0, no input, the game's static state
@@ -29,6 +30,22 @@ public abstract class GameTest : IDisposable
     }
 
     public void Dispose() { Application.logMessageReceived -= OnLog; }
+
+    /// <summary>Holds the left mouse button down for a frame, then lets it go.</summary>
+    public static void Click()
+    {
+        Input.SetMouseButton(0, true);
+        Engine.Step();
+        Input.SetMouseButton(0, false);
+        Engine.Step();
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual, float eps = 1e-4f)
+    {
+        Assert.True((expected - actual).magnitude < eps, "expected " + expected + " but was " + actual);
+    }
+    protected static void Near(float e, float a) { Assert.InRange(a, e - 1e-3f, e + 1e-3f); }
+    protected static void Near(Color e, Color a) { Near(e.r, a.r); Near(e.g, a.g); Near(e.b, a.b); }
 
     /// <summary>Holds the key down for a frame, then lets it go.</summary>
     protected static void Press(KeyCode key)

@@ -120,8 +120,6 @@ class KitchenRig
         Engine.Run(0.1f);
     }
 
-    public static void Click() { Input.SetMouseButton(0, true); Engine.Step(); Input.SetMouseButton(0, false); Engine.Step(); }
-
     public void Face(Vector3 p) { S.Player.transform.rotation = Quaternion.LookRotation(p - S.Player.transform.position); }
 
     public string Voice { get { return K.m_kitchenSceneAudioSource.isPlaying ? K.m_kitchenSceneAudioSource.clip.name : null; } }
@@ -130,10 +128,10 @@ class KitchenRig
     {
         GaymeVariables.HasKey = true;
         Engine.Step();
-        Click();
+        GameTest.Click();
         Assert.True(Engine.RunUntil(() => Door1.IsDoorOpen, 3f));
         Engine.Step();
-        Click();
+        GameTest.Click();
         Face(Wolf.transform.position);
         Assert.True(Engine.RunUntil(() => K.m_slamDoorHint.activeSelf, 3f));
     }
@@ -180,7 +178,7 @@ public class KitchenSceneTests : GameTest
         GaymeVariables.HasKey = true;
         Engine.Step();
         Assert.True(k.K.m_howToOpenHint.activeSelf && !k.K.m_howToUnlockHint.activeSelf);
-        KitchenRig.Click();
+        Click();
         Assert.Equal("unlock", k.Voice);
         Assert.True(Engine.RunUntil(() => k.Door1.IsDoorOpen, 2f));
         Engine.Step();
@@ -208,7 +206,7 @@ public class KitchenSceneTests : GameTest
         Assert.True(k.K.m_slamDoorHint.activeSelf);
         Assert.False(k.S.Checkpoints[1].gameObject.activeSelf);
 
-        KitchenRig.Click();
+        Click();
         Assert.False(k.S.PlayerController.HaltUpdateMovement);
         Assert.True(k.S.Checkpoints[1].gameObject.activeSelf);
         Assert.True(Engine.RunUntil(() => k.Voice == "glass smash", 2f));
@@ -233,9 +231,9 @@ public class KitchenSceneTests : GameTest
         var heard = new System.Collections.Generic.List<string>();
         for (int i = 0; i < 3; ++i)
         {
-            KitchenRig.Click();
+            Click();
             heard.Add(k.Voice);
-            KitchenRig.Click();
+            Click();
             Engine.Run(0.6f);
         }
         Assert.Equal(new[] { "cant 1", "cant 2", "cant 2" }, heard);
@@ -243,7 +241,7 @@ public class KitchenSceneTests : GameTest
 
         k.S.Menu.SetActive(true);
         GaymeVariables.HasKey = true;
-        KitchenRig.Click();
+        Click();
         Assert.Null(k.Voice);
         Assert.False(k.K.m_howToOpenHint.activeSelf);
     }
@@ -268,7 +266,7 @@ public class KitchenSceneTests : GameTest
         Assert.False(k.Door1.HitDoor(10f));
         Engine.Run(0.1f);
         Assert.False(k.K.m_howToUnlockHint.activeSelf);
-        KitchenRig.Click();
+        Click();
         Assert.True(Engine.RunUntil(() => k.Door2.IsDoorOpen, 2f));
     }
 }

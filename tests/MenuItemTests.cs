@@ -36,20 +36,7 @@ public class MenuItemTests : GameTest
         Engine.Step();
     }
 
-    static void Click()
-    {
-        Input.SetMouseButton(0, true);
-        Engine.Step();
-        Input.SetMouseButton(0, false);
-        Engine.Step();
-    }
-
     static Shader ShaderOf(Component c) { return c.GetComponent<Renderer>().materials[0].shader; }
-
-    static void Near(Vector3 expected, Vector3 actual, float eps = 1e-3f)
-    {
-        Assert.True((expected - actual).magnitude < eps, "expected " + expected + " but was " + actual);
-    }
 
     [Fact]
     public void GazeSelectsClickPicksUpAndSecondClickPutsBack()

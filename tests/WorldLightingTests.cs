@@ -35,8 +35,6 @@ static class World
         s.clip = CoreScene.Clip(g.name, seconds);
         return s;
     }
-    public static void Near(float e, float a) { Assert.InRange(a, e - 1e-3f, e + 1e-3f); }
-    public static void Near(Color e, Color a) { Near(e.r, a.r); Near(e.g, a.g); Near(e.b, a.b); }
 }
 
 public class WorldLightingTests : GameTest

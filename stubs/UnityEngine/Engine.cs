@@ -47,8 +47,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Live()) if (IsLive(mb)) Send(mb, "LateUpdate");
             foreach (Camera cam in AllComponents().OfType<Camera>().Where(c => c.enabled).ToArray())
             {
-                foreach (MonoBehaviour mb in cam.GetComponents<MonoBehaviour>()) if (IsLive(mb)) Send(mb, "OnPreRender");
-                foreach (MonoBehaviour mb in cam.GetComponents<MonoBehaviour>()) if (IsLive(mb)) Send(mb, "OnPostRender");
+                foreach (MonoBehaviour mb in cam.gameObject.GetComponents<MonoBehaviour>()) if (IsLive(mb)) Send(mb, "OnPreRender");
+                foreach (MonoBehaviour mb in cam.gameObject.GetComponents<MonoBehaviour>()) if (IsLive(mb)) Send(mb, "OnPostRender");
             }
             RunCoroutines(true);
             foreach (var d in s_toDestroy.ToArray())
@@ -102,7 +102,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls the script's message by name; an IEnumerator result runs as a coroutine.</summary>
-        public static void Send(MonoBehaviour mb, string name, params object[] args)
+        static void Send(MonoBehaviour mb, string name, params object[] args)
         {
             MethodInfo m = FindMessage(mb.GetType(), name);
             if (m == null) return;
@@ -360,15 +360,11 @@ namespace UnityEngine
             Application.Raise(message, type);
         }
         public static void Log(object message) { Write(LogType.Log, message + ""); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message + ""); }
         public static void LogError(object message) { Write(LogType.Error, message + ""); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.ToString()); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message + ""); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
         public static void DrawLine(Vector3 start, Vector3 end) { }

@@ -10,19 +10,14 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point;
         public float distance;
         public Collider collider;
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.GetComponent<Rigidbody>() : null; } }
     }
 
     public class Collision
     {
         public Collider collider;
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.GetComponent<Rigidbody>(); } }
     }
 
     public abstract class Collider : Component
@@ -52,7 +47,7 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             float d;
             if (!bounds.IntersectRay(ray, out d) || d > maxDistance) return false;
-            hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d) };
+            hitInfo = new RaycastHit { collider = this, distance = d };
             return true;
         }
     }
@@ -85,13 +80,11 @@ namespace UnityEngine
 
     public class CharacterController : CapsuleCollider
     {
-        public Vector3 velocity { get; private set; }
         /// <summary>Moves the transform by motion; nothing blocks it.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled) return CollisionFlags.None;
             transform.position += motion;
-            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
             return CollisionFlags.None;
         }
     }

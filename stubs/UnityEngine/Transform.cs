@@ -1,11 +1,10 @@
 // Stand-in for the engine's Transform (UnityEngine): the parent/child hierarchy with local and
 // world position, rotation and scale, computed for real.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> m_children = new List<Transform>();
         Transform m_parent;
@@ -16,7 +15,6 @@ namespace UnityEngine
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
-        public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
