@@ -18,8 +18,8 @@ public class MaterialColorTransition : MonoBehaviour
 	bool IsPointWithinTransform(Transform t, Vector3 point, out float zValueNormalized)
 	{
 		Vector3 ptInNewSpace = t.InverseTransformPoint(point);
-		// Clamp01 leaves the back half at 0, so only z from 0 to 0.5 gives t between 0 and 0.5.
-		zValueNormalized = Mathf.Clamp01(ptInNewSpace.z);
+		// Local z from -0.5 to 0.5 maps to 0 to 1.
+		zValueNormalized = Mathf.Clamp01(ptInNewSpace.z + 0.5f);
 		return ptInNewSpace.x < 0.5f && ptInNewSpace.x > -0.5f
 			&& ptInNewSpace.y < 0.5f && ptInNewSpace.y > -0.5f
 			&& ptInNewSpace.z < 0.5f && ptInNewSpace.z > -0.5f;

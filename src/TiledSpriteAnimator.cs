@@ -60,8 +60,8 @@ public class TiledSpriteAnimator : MonoBehaviour {
 		// Pause frames extend the cycle; for example 16 tiles plus a pause of 4 gives a cycle of
 		// 20 frames.
 		m_countPlusPause = m_offsets.Count + m_pauseBetweenLoops;
-		// Backdating the start by the pause makes the first cycle begin right away.
-		SetAnimationStartTime(Time.time - m_pauseBetweenLoops * m_hz);
+		// The pause frames end each cycle, so the first cycle begins right away on the first tile.
+		SetAnimationStartTime(Time.time);
 	}
 
 	private void Update()

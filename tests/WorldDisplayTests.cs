@@ -83,10 +83,8 @@ public class WorldDisplayTests : GameTest
     public void SpriteAnimatorStepsOneTilePerFrameLoopingWithItsPauseOrStoppingOnTheLastTile()
     {
         Assert.Equal(new[] { 2, 3, 0, 1, 1, 1 }, Play(false, TiledSpritesOrder.TopLeftToBottomRightRowWise).Take(6));
-        int[] seen = Play(true, TiledSpritesOrder.BottomLeftToTopRightRowWise);
-        int i0 = System.Array.IndexOf(seen, 0);
-        Assert.InRange(i0, 0, 6); // -4: the last tile, hidden
-        Assert.Equal(new[] { 0, 1, 2, 3, -4, -4 }, seen.Skip(i0).Take(6));
+        // -4: the last tile, hidden
+        Assert.Equal(new[] { 0, 1, 2, 3, -4, -4, 0, 1 }, Play(true, TiledSpritesOrder.BottomLeftToTopRightRowWise).Take(8));
     }
 
     [Fact]

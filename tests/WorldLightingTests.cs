@@ -115,10 +115,13 @@ public class WorldLightingTests : GameTest
         Near(2f, cave.m_mainDirLight.intensity);
         Near(Color.white * 0.2f, cave.m_skyboxMaterial.color);
 
-        s.position = new Vector3(202.5f, 0, 0); // local z 0.25
+        s.position = new Vector3(204.5f, 0, 0); // local z 0.45
+        Engine.Step();
+        Near(Color.white * 0.95f, mat.m_material.color);
+        s.position = new Vector3(197.5f, 0, 0); // local z -0.25
         Engine.Step();
         Color c = mat.m_material.color;
-        Assert.True(c.r > 0f && c.r < 1f && c.r == c.g && c.g == c.b);
+        Near(Color.white * 0.25f, c);
         s.position = new Vector3(200, 20, 0); // leaving keeps all values
         Engine.Step();
         Assert.Equal(c, mat.m_material.color);
