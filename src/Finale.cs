@@ -225,8 +225,10 @@ public class Finale : MonoBehaviour
             yield return null;
         }
 
-        // Player input is frozen from here until just before returning to the menu.
+        // Player input is frozen and the wolf stands still from here until just before returning
+        // to the menu.
         m_ovrGamepadController.enabled = false;
+        m_navAgent.Stop();
         AnimatorStateInfo stateInfo;
         // Waits for the wolf to settle into the IDLE state so the omiTranse trigger starts from a
         // known state.

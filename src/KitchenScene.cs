@@ -315,14 +315,9 @@ public class KitchenScene : MonoBehaviour
                 }
             }
 
-            // Reaching the kill distance disables the wolf triggers and gives back control; the
-            // death itself goes through the menu below.
+            // Reaching the kill distance ends the loop; the death goes through the menu below.
             if ((m_playerTransform.position - m_wolfTransform.position).magnitude < m_killDistance)
             {
-                m_wolfTrigger01.gameObject.SetActive(false);
-                m_wolfTrigger02.gameObject.SetActive(false);
-                m_playerController.SetHaltUpdateMovement(false);
-                TransitionManager.Instance.EnableBackButton(true);
                 break;
             }
             yield return null;
@@ -347,6 +342,11 @@ public class KitchenScene : MonoBehaviour
         else
         {
             Debug.Log("9.2");
+            // The death disables the wolf triggers and gives back control before the menu.
+            m_wolfTrigger01.gameObject.SetActive(false);
+            m_wolfTrigger02.gameObject.SetActive(false);
+            m_playerController.SetHaltUpdateMovement(false);
+            TransitionManager.Instance.EnableBackButton(true);
             TransitionManager.Instance.GoToMenu(BackToBookReason.DeadWolf, null);
 
             // Waits for the menu transition to finish before putting the wolf back in the kitchen

@@ -11,16 +11,13 @@ public class EndingTests : GameTest
 
     /// <summary>The player in the world, the finale zone 10 ahead of him, its spawn point 50 further,
     /// and the wolf carrying a "Finale" bite.</summary>
-    void Build(bool bite = true)
+    void Build()
     {
         S = KitchenRig.InWorld(new Vector3(300, 0, 0), false);
         Wolf = KitchenRig.MakeWolf(S, out Cloths, out Granny);
-        if (bite)
-        {
-            GameObject jaws = CoreScene.Child(Wolf.gameObject, "Bite", Vector3.zero);
-            jaws.tag = "Finale";
-            jaws.AddComponent<BoxCollider>().isTrigger = true;
-        }
+        GameObject jaws = CoreScene.Child(Wolf.gameObject, "Bite", Vector3.zero);
+        jaws.tag = "Finale";
+        jaws.AddComponent<BoxCollider>().isTrigger = true;
         var go = new GameObject("Finale");
         go.SetActive(false);
         go.transform.position = new Vector3(300, 0, 10);
@@ -83,8 +80,7 @@ public class EndingTests : GameTest
     [Fact]
     public void WithTheTimeChangeTheTranceEndsInTheBookAndTheFinaleLoadsLevelOne()
     {
-        // no bite: the agent keeps its last destination and walks on up to the player
-        Build(false);
+        Build();
         Transform eye = S.MenuRig.centerEyeAnchor;
         var target = new GameObject("LookTarget").transform;
         target.position = eye.position;
@@ -120,6 +116,7 @@ public class EndingTests : GameTest
         Engine.Run(0.05f);
         Assert.Equal("end 4", spatial.clip.name);
         Assert.True(Engine.RunUntil(() => Application.loadedLevel == 1, 1f));
+        Assert.Single(Log, m => m.StartsWith("TransitionManager GoToMenu")); // the wolf stood still: no bite
     }
 
     [Fact]

@@ -257,6 +257,14 @@ public class KitchenSceneTests : GameTest
         Assert.True(k.S.Menu.activeSelf);
         Assert.Equal(KitchenRig.WolfPos, k.Wolf.transform.position);
         Assert.True(k.Cloths.activeSelf);
+        // the death gives back control and the back button, and switches the wolf zones off
+        Assert.False(k.S.PlayerController.HaltUpdateMovement);
+        Assert.False(k.K.m_wolfTrigger01.gameObject.activeSelf || k.K.m_wolfTrigger02.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => !k.S.Transition.IsInTransition, 1f));
+        GaymeVariables.BackToMainMenuButtonActivated = true;
+        Press(KeyCode.Escape);
+        Assert.True(k.S.Transition.IsInTransition);
+        Assert.True(Engine.RunUntil(() => !k.S.Transition.IsInTransition, 3f));
 
         k.S.Menu.SetActive(false);
         k.S.Player.SetActive(true);
