@@ -98,6 +98,11 @@ public class Balance : MonoBehaviour
     private float m_balanceStartTime = 0.0f;
     private float m_initialLoseBalanceDelay = 3;
     private void OnTriggerEnter(Collider other) {
+        // The engine sends trigger messages to a disabled script too; the beam is off until the
+        // trunk has fallen.
+        if (!enabled) {
+            return;
+        }
         Debug.Log("BALANCE START");
         GaymeVariables.LastTimeBalancing = Time.time;
         GaymeVariables.IsBalancing = true;

@@ -108,7 +108,9 @@ public class BookInteraction : MonoBehaviour
 				sch.OpenClose();
 			}
 
-			return hit.transform.gameObject.GetComponent<AbstractInteractableObject>();
+			// A disabled object, such as the trunk before its trigger, is not taken up.
+			AbstractInteractableObject obj = hit.transform.gameObject.GetComponent<AbstractInteractableObject>();
+			return null != obj && obj.enabled ? obj : null;
 		}
       
         return null;

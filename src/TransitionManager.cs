@@ -182,11 +182,13 @@ public class TransitionManager : MonoBehaviour
     }
 
     /// <summary>
-    /// bookPage is not read; the destination comes from the book's active page.
+    /// The destination is the book's active page when the load is asked for, bookPage, taken
+    /// before the ramp while the book can still be flipped.
     /// </summary>
     IEnumerator CheckpointTransition(int bookPage)
     {
         m_isDoingTransition = true;
+        Checkpoint c = m_book.GetCheckpointForActivePage();
         SetActiveBookRayEffect(true);
 
         m_factor = 0;
@@ -219,7 +221,6 @@ public class TransitionManager : MonoBehaviour
             CheckpointManager.Instance.StartGame();
         }
 
-        Checkpoint c = m_book.GetCheckpointForActivePage();
         if (c != null)
         {
             m_redRidingHoodCharacterController.transform.position = c.m_savedPosition;

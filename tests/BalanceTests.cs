@@ -57,6 +57,17 @@ public class BalanceTests : GameTest
     }
 
     [Fact]
+    public void BeforeTheTrunkHasFallenTheBeamLetsHimWalkOn()
+    {
+        Beam(new Vector3(50, 0, -3.6f));
+        balance.enabled = false;
+        Input.SetAxis("Vertical", 1);
+        Engine.Run(2);
+        Assert.False(balance.m_balancing || s.PlayerController.HaltUpdateMovement || indicator.activeSelf);
+        Assert.True(s.Player.transform.position.z > -2f);
+    }
+
+    [Fact]
     public void GoingBackToTheMenuEndsBalancing()
     {
         Beam(new Vector3(50, 0, -3.6f));

@@ -99,6 +99,28 @@ public class BookTests : GameTest
         Assert.Null(s.CheckpointManager.m_backToBookCheckpoint);
     }
 
+    [Fact]
+    public void APressLoadsThePressedPageThoughTheBookFlipsDuringTheShafts()
+    {
+        CoreScene s = Loop.Walking();
+        s.CheckpointManager.StartGame();
+        Loop.Enter(s, s.Checkpoints[1]);
+        Loop.Enter(s, s.Checkpoints[2]);
+        s.Transition.GoToMenu(BackToBookReason.AliveBack);
+        Engine.Run(3f);
+        for (int i = 0; i < 2; ++i) { Press(KeyCode.Alpha1); Engine.Run(0.6f); }
+        Assert.Same(s.Checkpoints[1], s.Book.GetCheckpointForActivePage());
+        Input.SetMouseButton(0, true);
+        Assert.True(Engine.RunUntil(() => s.Transition.IsInTransition, 1f));
+        Input.SetMouseButton(0, false);
+        Engine.Run(0.3f);
+        Press(KeyCode.Alpha2);
+        Assert.Same(s.Checkpoints[2], s.Book.GetCheckpointForActivePage());
+        Assert.True(Engine.RunUntil(() => !s.Transition.IsInTransition, 2f));
+        Assert.Equal(s.Checkpoints[1].transform.position, s.Player.transform.position);
+        Assert.Same(s.Checkpoints[2], s.CheckpointManager.GetNextCheckpoint());
+    }
+
     static Animator Animator(GameObject parent, string rest, params string[] t)
     {
         var table = new AnimatorTable("Base Layer." + rest);

@@ -300,6 +300,7 @@ public class MenuItemTests : GameTest
     public void TheTrunkItemIsUnusableUntilThePlayerEntersItsTrigger()
     {
         CoreScene s = CoreScene.Build();
+        OpenBook();
         var trunk = Item<MainMenuInteractableObject>(s, Kind.TreeTrunk);
         GameObject zone = Thing("TrunkZone", false, new Vector3(30, 0, 30));
         zone.AddComponent<BoxCollider>().isTrigger = true;
@@ -310,7 +311,10 @@ public class MenuItemTests : GameTest
         Click();
         Engine.Run(1f);
         Near(Home, trunk.transform.position);
-        Click();
+        Look(s, 0);
+        Click(); // not over the book either
+        Engine.Run(2.1f);
+        Assert.False(s.Transition.IsInTransition || trunk == null);
 
         s.Player.transform.position = new Vector3(30, 0, 30);
         s.Player.SetActive(true);
