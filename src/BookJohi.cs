@@ -204,12 +204,14 @@ public class BookJohi : MonoBehaviour {
             // being returned to.
             if (dir < 0)
             {
-                if (m_curPage > 0)
+                if (m_curPage >= 0)
                 {
                     index = m_curPage + dir; 
                     int indexOffset = (index) % m_pageRT.Length;
-                    m_page0backSide.material.mainTexture = m_pageRT[indexOffset];
-                    m_page1frontSide.material.mainTexture = m_pageRT[indexOffset];
+                    if (index >= 0)
+                        m_page0backSide.material.mainTexture = m_pageRT[indexOffset];
+                    if (index >= 0)
+                        m_page1frontSide.material.mainTexture = m_pageRT[indexOffset];
 
                     if (m_curPage >= 0)
                     {
@@ -340,8 +342,8 @@ public class BookJohi : MonoBehaviour {
                      AnimatorStateInfo pageBCurState = m_pageAnimatorB.GetCurrentAnimatorStateInfo( 0 );
                      AnimatorStateInfo pageBNextState = m_pageAnimatorB.GetNextAnimatorStateInfo( 0 );	
                     
-                     if ( ANI_RIGHT != pageACurState.fullPathHash && 0 != pageANextState.fullPathHash &&
-                     ANI_RIGHT != pageBCurState.fullPathHash && 0 != pageBNextState.fullPathHash )
+                     if ( ANI_RIGHT != pageACurState.fullPathHash && 0 == pageANextState.fullPathHash ||
+                     ANI_RIGHT != pageBCurState.fullPathHash && 0 == pageBNextState.fullPathHash )
                     {
                         Debug.LogError( "Invalid state in BookJohi::Start, pages not in 'Right' state." );
                     }

@@ -574,6 +574,8 @@ public class CheckpointManager : MonoBehaviour {
 
     public void ResetBackToBookCheckpoint()
     {
+        if (null != m_backToBookCheckpoint)
+            Destroy(m_backToBookCheckpoint.gameObject);
         m_backToBookCheckpoint = null;
     }
 	

@@ -38,6 +38,7 @@ public class MainMenuInteractableObject : AbstractInteractableObject
     private float m_scaleDownFactor = 1f;
 
     private bool m_canMoveBack = true;
+    private Coroutine m_moveBack;
 
     public ItemSpawnManager.ItemType m_itemType;
     private Rigidbody m_rigidbody;
@@ -118,8 +119,10 @@ public class MainMenuInteractableObject : AbstractInteractableObject
         if (!this.enabled) { return; }
 
         // Position is recaptured on every grab, so a release returns the object to where it was
-        // grabbed.
-        m_initialPos = transform.position;
+        // grabbed. A grab during the move-back stops it and keeps the rest position.
+        if (null != m_moveBack) StopCoroutine(m_moveBack);
+        else m_initialPos = transform.position;
+        m_moveBack = null;
         m_rigidbody.useGravity = false;
         m_moveStartTime = Time.time;
     }
@@ -154,7 +157,7 @@ public class MainMenuInteractableObject : AbstractInteractableObject
         m_rigidbody.isKinematic = true;
         if (m_canMoveBack)
         {
-            StartCoroutine(MoveBack());
+            m_moveBack = StartCoroutine(MoveBack());
         }
     }
 
@@ -206,5 +209,6 @@ public class MainMenuInteractableObject : AbstractInteractableObject
         transform.rotation = m_initialRot;
         transform.localScale = m_initialScale;
         m_rigidbody.useGravity = true;
+        m_moveBack = null;
     }
 }

@@ -37,6 +37,7 @@ public class MainMenuInteractableObjectClock : AbstractInteractableObject {
     [SerializeField]
     private float m_scaleDownFactor = 1.0f;
     private bool m_canMoveBack = true;
+    private Coroutine m_moveBack;
 
     public ItemSpawnManager.ItemType m_itemType;
 
@@ -89,6 +90,10 @@ public class MainMenuInteractableObjectClock : AbstractInteractableObject {
 
     private void OnDisable() {
         StopAllCoroutines();
+        // A spin stopped part-way gives the hands back to idle ticking.
+        m_modifyTimeCRrunning = false;
+        m_currentlyModifyingTime = false;
+        m_animator.SetBool("Anim", false);
     }
 
     public override void SelectObject()
@@ -120,8 +125,11 @@ public class MainMenuInteractableObjectClock : AbstractInteractableObject {
             return;
         }
 
-        // Re-captured on each pickup, so the pull-in starts from wherever the clock rests now.
-        m_initialPos = this.transform.position;
+        // Re-captured on each pickup, so the pull-in starts from wherever the clock rests now. A
+        // pickup during the move-back stops it and keeps the rest position.
+        if (null != m_moveBack) StopCoroutine(m_moveBack);
+        else m_initialPos = this.transform.position;
+        m_moveBack = null;
         
         m_rigidbody.isKinematic = false;
         m_rigidbody.useGravity = false;
@@ -239,7 +247,7 @@ public class MainMenuInteractableObjectClock : AbstractInteractableObject {
         m_rigidbody.isKinematic = true;
         // After the item is triggered, the clock is shrinking away and must not fly back.
         if (m_canMoveBack) {
-            StartCoroutine(MoveBack());
+            m_moveBack = StartCoroutine(MoveBack());
         }
 
         StartCoroutine(ModifyTimeBackwards());
@@ -291,5 +299,6 @@ public class MainMenuInteractableObjectClock : AbstractInteractableObject {
 
         // Gravity is switched back on only after it has returned.
         m_rigidbody.useGravity = true;
+        m_moveBack = null;
     }
 }

@@ -38,6 +38,7 @@ public class MainMenuInteractableReadable : AbstractInteractableObject {
     [SerializeField]
     private float m_scaleDownFactor = 1.0f;
     private bool m_canMoveBack = true;
+    private Coroutine m_moveBack;
 
     public ItemSpawnManager.ItemType m_itemType;
     
@@ -93,6 +94,8 @@ public class MainMenuInteractableReadable : AbstractInteractableObject {
         }
         
         // Unlike the clock, the rigidbody stays kinematic and m_initialPos keeps its Start value.
+        // A grab during the move-back stops it.
+        if (null != m_moveBack) StopCoroutine(m_moveBack);
         m_moveStartTime = Time.time;
 
         for (int i = 0; i < m_renderer.Length; i++) {
@@ -133,7 +136,7 @@ public class MainMenuInteractableReadable : AbstractInteractableObject {
         
         // Once triggered, the object scales away and never returns to its shelf.
         if (m_canMoveBack) {
-            StartCoroutine(MoveBack());
+            m_moveBack = StartCoroutine(MoveBack());
         }
     }
 

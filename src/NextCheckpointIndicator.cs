@@ -30,7 +30,7 @@ public class NextCheckpointIndicator : MonoBehaviour
 			Vector3 flatDirToCheckpoint = new Vector3(dirToCheckpoint.x, 0f, dirToCheckpoint.z).normalized;
 			float dot = Vector3.Dot(flatForward, flatDirToCheckpoint);
 			// Acos returns 0 to pi; clamping to 0.88 radians, about 50 degrees, caps the offset.
-			float angle = Mathf.Acos(dot);
+			float angle = Mathf.Acos(Mathf.Clamp(dot, -1f, 1f));
 			angle = Mathf.Clamp(angle, 0f, 0.88f);
 			// The sign of the cross product's y decides whether the checkpoint is to the left or
 			// right.

@@ -148,7 +148,8 @@ public class BookTests : GameTest
         book.m_pageRT = s.Book.m_pageRT;
         book.m_checkpointImage = s.Book.m_checkpointImage;
         book.m_textImage = s.Book.m_textImage;
-        book.m_page0backSide = book.m_page1frontSide = book.m_page1backSide = book.m_page2frontSide = s.Book.m_page0backSide;
+        book.m_page0backSide = book.m_page1frontSide = s.Book.m_page0backSide;
+        book.m_page1backSide = book.m_page2frontSide = CoreScene.Quad(go, "RightPair", Vector3.zero, Shader.Find("Standard"));
 
         int[] pages = { -1, 0, 1, 2, 1, 0, -1, -2 };
         for (int i = 0; i < pages.Length; ++i)
@@ -156,6 +157,8 @@ public class BookTests : GameTest
             Press(i < 4 ? KeyCode.Alpha2 : KeyCode.Alpha1);
             Engine.Run(0.7f);
             Assert.Equal(pages[i], book.ActivePageIndex);
+            if (pages[i] >= 0) Assert.Same(book.m_pageRT[pages[i] % 2], book.m_page2frontSide.material.mainTexture);
+            if (pages[i] >= 0) Assert.Same(book.m_pageRT[pages[i] % 2], book.m_pageRTCamera.targetTexture);
         }
         Assert.Equal("Base Layer.Closed", book.m_bookAnimator.CurrentStateName);
     }

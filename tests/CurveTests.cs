@@ -105,9 +105,9 @@ public class CurveTests : GameTest
     }
 
     [Fact]
-    public void BSplineEndsInItsLastPointAndStartsInARepeatedFirstOne()
+    public void BSplineStartsInItsFirstPointAndEndsInItsLastOne()
     {
-        var curve = new CubicUniformBSpline(new[] { Vector3.zero, Vector3.zero, new Vector3(6, 0, 0), new Vector3(6, 6, 0) });
+        var curve = new CubicUniformBSpline(new[] { Vector3.zero, new Vector3(6, 0, 0), new Vector3(6, 6, 0) });
         Near(Vector3.zero, curve.GetValueAt(0));
         Near(new Vector3(6, 6, 0), curve.GetValueAt(1));
         Near(new Vector3(1, 0, 0), curve.GetValueAt(0.25f));
@@ -116,8 +116,8 @@ public class CurveTests : GameTest
 
         var lr = new GameObject("line").AddComponent<LineRenderer>();
         curve.SetLineRendererVertices(lr, 3);
-        Assert.Equal(10, lr.positionCount);
-        Near(new Vector3(6, 6, 0), lr.GetPosition(9));
+        Assert.Equal(7, lr.positionCount);
+        Near(new Vector3(6, 6, 0), lr.GetPosition(6));
     }
 
     [Fact]

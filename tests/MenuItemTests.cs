@@ -59,7 +59,12 @@ public class MenuItemTests : GameTest
         Click();
         Engine.Run(0.25f);
         Assert.True((item.transform.position - Home).magnitude > 0.1f);
+        Look(s, 90);
+        Click();
         Engine.Run(0.3f);
+        Look(s, 0);
+        Click();
+        Engine.Run(0.6f);
         Assert.Equal(Home, item.transform.position);
         Assert.Same(original, ShaderOf(item));
         Assert.Empty(Errors);
@@ -110,6 +115,11 @@ public class MenuItemTests : GameTest
         Near(Eye + Vector3.right, book.transform.position);
         Near(Vector3.left, book.transform.forward);
         Click();
+        Engine.Run(0.05f);
+        Click();
+        Engine.Run(0.1f);
+        Near(Vector3.Lerp(Home, Eye + Vector3.right, 0.12f), book.transform.position, 0.05f);
+        Click();
         Engine.Run(0.6f);
         Near(Home, book.transform.position);
         Near(Vector3.forward, book.transform.forward);
@@ -129,6 +139,22 @@ public class MenuItemTests : GameTest
         Assert.InRange(Quaternion.Angle(h0, hour.localRotation), 60f, 120f);
         Engine.Run(1.1f);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, Time.time / 120), hour.localRotation) < 0.01f);
+        Near(new Vector3(-101.5f, 1.6f, 0), clock.transform.position);
+
+        Click();
+        Engine.Run(0.5f);
+        clock.enabled = false;
+        clock.enabled = true;
+        Engine.Step();
+        Assert.False(clock.m_animator.GetBool("Anim"));
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, Time.time / 120), hour.localRotation) < 0.01f);
+        Click();
+        Engine.Run(0.1f);
+        Click();
+        Engine.Run(0.6f);
+        Assert.False(clock.GetComponent<Rigidbody>().useGravity);
+        Click();
+        Engine.Run(0.6f);
         Near(new Vector3(-101.5f, 1.6f, 0), clock.transform.position);
         Assert.Empty(Errors);
     }

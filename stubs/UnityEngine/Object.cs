@@ -176,6 +176,7 @@ namespace UnityEngine
         internal bool m_awoken, m_started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+        public void StopCoroutine(Coroutine routine) { routine.m_done = true; }
         public void StopAllCoroutines() { foreach (Coroutine c in m_coroutines) c.m_done = true; }
         internal override void CopyState(Component source) { m_coroutines = new List<Coroutine>(); m_awoken = false; m_started = false; }
     }

@@ -7,10 +7,10 @@ namespace Utils.Math
 {
     /// <summary>
     /// Note that this spline ALWAYS starts and ends in the first and last control points
-    /// For this, the first and last control points need to be duplicated,
-    /// Meaning that there needs to be control points: 1 2 3 3.
+    /// For this, the first and last control points need to be tripled,
+    /// Meaning that there needs to be control points: 1 1 1 2 3.
     /// Same applies to the end.
-    /// Result: n + 2, where n is the number of control points
+    /// Result: n + 4, where n is the number of control points, and n + 1 sections
     /// </summary>
     [System.Serializable]
     public class CubicUniformBSpline : InterpCurve3D, ILineRendererBuilder
@@ -41,14 +41,14 @@ namespace Utils.Math
         private static readonly float[] Mr3 = new float[] { 1.0f / 6.0f, 2.0f / 3.0f, 1.0f / 6.0f, 0.0f };
 
         /// <summary>
-        /// Fills the four points i-1 through i+2 for section i, clamping indices to the ends. Index
+        /// Fills the four points i-2 through i+1 for section i, clamping indices to the ends. Index
         /// 0 also maps to the first point (&lt;= 0), so section 0 starts at the triple-repeated
         /// first point.
         /// </summary>
         private void SetPoints(int i)
         {
             int cp = 0;
-            for (int p0i = i - 1; p0i <= i + 2; p0i++)
+            for (int p0i = i - 2; p0i <= i + 1; p0i++)
             {
                 if (p0i <= 0)
                 {
@@ -91,12 +91,12 @@ namespace Utils.Math
         }
 
         /// <summary>
-        /// Maps t onto Length sections. At t = 1, i equals Length and u = 0, which evaluates with
-        /// all four points clamped to the last point, giving exactly that point.
+        /// Maps t onto Length + 1 sections. At t = 1, i equals Length + 1 and u = 0, which evaluates
+        /// with all four points clamped to the last point, giving exactly that point.
         /// </summary>
         public override Vector3 GetValueAt(float t)
         {
-            float delta = t * m_controlPoints.Length;
+            float delta = t * (m_controlPoints.Length + 1);
 
             int i = ((int)delta);
             delta = delta - i;
@@ -104,11 +104,11 @@ namespace Utils.Math
             return GetValue(i, delta);
         }
         /// <summary>
-        /// This is the slope with respect to u, not t; multiply by Length to get d/dt.
+        /// This is the slope with respect to u, not t; multiply by Length + 1 to get d/dt.
         /// </summary>
         public override Vector3 GetSlopeAt(float t)
         {
-            float delta = t * m_controlPoints.Length;
+            float delta = t * (m_controlPoints.Length + 1);
 
             int i = ((int)delta);
             delta = delta - i;
