@@ -250,8 +250,8 @@ public class CapeGlidingControl : MonoBehaviour
 	bool m_gotCollision;
 	void OnCollisionEnter(Collision collision)
 	{
-		// Only tree contacts start a death; any other contact while dying just releases the
-		// waiting coroutine, and otherwise lands the player.
+		// Only tree contacts start a death; any contact while dying releases the waiting
+		// coroutine, and any other contact otherwise lands the player.
 		if (Time.time > m_ignoreCollisionsUntil)
 		{
 			if (collision.collider.tag == "Tree")
@@ -261,6 +261,10 @@ public class CapeGlidingControl : MonoBehaviour
 					m_isDying = true;
 					m_gotCollision = true;
 					StartCoroutine(DieAndGoBackToBook());
+				}
+				else
+				{
+					m_gotCollision = true;
 				}
 			}
 			else if (m_isDying)

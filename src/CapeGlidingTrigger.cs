@@ -8,11 +8,13 @@ public class CapeGlidingTrigger : MonoBehaviour
 	public AudioSource m_audioSource;
 
 	/// <summary>
-	/// Entering without the cape only plays a sound; with it, the control is enabled before gliding
-	/// starts so its Update and FixedUpdate run.
+	/// Only the player sets it off. Entering without the cape only plays a sound; with it, the
+	/// control is enabled before gliding starts so its Update and FixedUpdate run.
 	/// </summary>
 	void OnTriggerEnter(Collider other)
 	{
+		if (other.tag != "Player")
+			return;
         Debug.Log("CAPE GLIDING START"); 
 
 		if (!GaymeVariables.HasCape)

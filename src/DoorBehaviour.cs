@@ -82,6 +82,7 @@ public class DoorBehaviour : MonoBehaviour {
     }
     
     public void InstantOpen() {  
+        StopAllCoroutines();
         m_animationRunning = 0;
         m_blockInteraction = true;
         m_isOpen = true;
@@ -103,6 +104,7 @@ public class DoorBehaviour : MonoBehaviour {
             m_mat[i].shader = m_backupShader[i];
         }
         m_DoorRenderer.materials = m_mat;
+        m_highlighted = false;
     }
 
     public bool HitDoor(float interactionDistance) {

@@ -3,7 +3,8 @@ using System.Collections;
 
 /// <summary>
 /// Keeps this object at the master's position every frame and carries the candle, which can be
-/// blown out and lowered out of view.
+/// blown out and lowered out of view. It keeps its yaw until the master turns past
+/// m_maxRotationDifference, and turns to the master's rotation while the master moves.
 /// </summary>
 public class LazyRotateAndFollow : MonoBehaviour
 {
@@ -31,9 +32,6 @@ public class LazyRotateAndFollow : MonoBehaviour
 		Vector3 dif = m_masterObject.position - m_previousPosition;
 		m_currentSpeed = dif.magnitude / Time.deltaTime;
 		m_previousPosition = m_masterObject.position;
-		// Resetting here means the ramp in LateUpdate always starts from zero, so the factor never
-		// goes above one step's worth.
-		m_lerpFactor = 0f;
 	}
 
 	void Awake()
@@ -78,6 +76,7 @@ public class LazyRotateAndFollow : MonoBehaviour
 		// The rotation is stored only while the yaw gap is within the limit.
 		if (cosDifference >= m_maxCosDiff)
 			m_lastOkRotation = lerpRotation;
+		this.transform.rotation = Quaternion.Lerp(m_lastOkRotation * m_masterObject.rotation, m_masterObject.rotation, m_lerpFactor);
 
 		this.transform.position = m_masterObject.position;
 	}
@@ -102,12 +101,12 @@ public class LazyRotateAndFollow : MonoBehaviour
 		float duration = 2f;
 		while (startTime + duration > Time.time)
 		{
-			m_candleObject.transform.localPosition = Vector3.Lerp(m_initialCandleLocalPos, new Vector3(0, -5f, 0f),
+			m_candleObject.transform.localPosition = Vector3.Lerp(m_initialCandleLocalPos, m_initialCandleLocalPos + new Vector3(0, -5f, 0f),
 				(Time.time - startTime) / duration);
 			yield return null;
 		}
 		// Snaps to the end point, because the loop exits before t reaches exactly one.
-		m_candleObject.transform.localPosition = new Vector3(0f, -5f, 0f);
+		m_candleObject.transform.localPosition = m_initialCandleLocalPos + new Vector3(0f, -5f, 0f);
 		yield return null;
 		m_isMoving = false;
 		this.gameObject.SetActive(false);

@@ -31,15 +31,15 @@ public class SpiderTriggerAndBehavior : MonoBehaviour {
         m_audioSource = GetComponent<AudioSource>();
         m_animator = m_spider.GetComponent<Animator>();
         m_navAgent = m_spider.GetComponent<NavMeshAgent>();
+        // The spider's authored local Y, read once before it has moved, is the drop target; the
+        // drop animates from zero to this offset.
+        m_spiderTargetPosYOffset = m_spider.transform.localPosition.y;
     }
 
     void OnEnable() {
         m_hasTriggered = false;
         m_spider.SetActive(false);
         m_faden.gameObject.SetActive(false);
-        // The spider's authored local Y is taken as the drop target, so this must run before
-        // OnEnable deactivates nothing else; the drop animates from zero to this offset.
-        m_spiderTargetPosYOffset = m_spider.transform.localPosition.y;
     }
 
     void OnTriggerEnter(Collider other) {

@@ -379,7 +379,8 @@ public class WolfBehavior : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Fades the volume linearly over 1 s. PlayAudioClip sets the volume back to 1.
+	/// Fades the volume linearly over 1 s, then stops the source. PlayAudioClip sets the volume back
+	/// to 1.
 	/// </summary>
 	private IEnumerator FadeOutAudioSourceCR() {
 		float start = Time.time;
@@ -393,6 +394,8 @@ public class WolfBehavior : MonoBehaviour {
 
 			yield return null;
 		}
+
+		m_myAudioSource.Stop();
 	}
 
 	private void PlayAudioClip(AudioClip clip, bool loop) {
@@ -812,6 +815,7 @@ public class WolfBehavior : MonoBehaviour {
 		WolfVR.WolfSneakTowardsPlayerData data = m_targetStateData as WolfVR.WolfSneakTowardsPlayerData;
 		if (null == data) {
 			Debug.LogError("no data in SneakTowardsThePlayer");
+			--m_numCoroutinesRunning;
 			yield break;
 		}
 
@@ -819,6 +823,9 @@ public class WolfBehavior : MonoBehaviour {
 
 		while (nHides > 0) {
 			int nTrees = GetNumberOfCollidersTowardsPlayer();
+			// With no tree between them there is nowhere left to hide.
+			if (0 == nTrees)
+				break;
 			
 			// Picks the nHides-th tree towards the player, capped by how many trees lie between
 			// them.
@@ -880,6 +887,7 @@ public class WolfBehavior : MonoBehaviour {
 		WolfVR.WolfAggressiveAttackData data = m_targetStateData as WolfVR.WolfAggressiveAttackData;
 		if (null == data) {
 			Debug.LogError("no data in PerformAggressiveAttack");
+			--m_numCoroutinesRunning;
 			yield break;
 		}
 
@@ -1014,6 +1022,7 @@ public class WolfBehavior : MonoBehaviour {
 
 		if (null == data) {
 			Debug.LogError("no data in PatrolInArea");
+			--m_numCoroutinesRunning;
 			yield break;
 		}
 

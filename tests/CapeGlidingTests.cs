@@ -79,6 +79,10 @@ public class CapeGlidingTests : GameTest
     public void WithTheCapeHeGlidesOffTheLedgeAndLandsOnTheGround()
     {
         Cliff(cape: true);
+        GameObject wolf = Box("Wolf", new Vector3(300, 20, 0), Vector3.one);
+        Engine.Step();
+        Assert.False(glider.IsCapeGlidingEnabled());
+        Object.Destroy(wolf);
         s.PlayerController.WalkingRunningAudioSource.clip = CoreScene.Clip("steps", 5);
         s.PlayerController.WalkingRunningAudioSource.Play();
         Assert.True(Launch());
@@ -132,10 +136,13 @@ public class CapeGlidingTests : GameTest
         Assert.True(s.Menu.activeSelf);
     }
 
-    [Fact]
-    public void TiltingPastEightySixDegreesKillsAtTheNextContact()
+    [Theory]
+    [InlineData("Untagged")]
+    [InlineData("Tree")]
+    public void TiltingPastEightySixDegreesKillsAtTheNextContact(string groundTag)
     {
         Cliff(cape: true);
+        GameObject.Find("Ground").tag = groundTag;
         Assert.True(Launch());
         Engine.Run(0.5f);
         s.Player.transform.rotation = Quaternion.Euler(0, 0, 87);

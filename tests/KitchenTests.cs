@@ -164,6 +164,13 @@ public class KitchenDoorTests : GameTest
         d.ToggleDoor();
         Engine.Run(1.1f);
         Assert.Equal(closed, d.transform.localRotation);
+        d.ToggleDoor();
+        Engine.Run(1.1f);
+        d.ToggleDoor();
+        Engine.Run(0.3f);
+        d.InstantOpen();
+        Engine.Run(1f);
+        Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(0, 90, 0), d.transform.localRotation), 2);
     }
 }
 

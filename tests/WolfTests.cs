@@ -258,6 +258,16 @@ public class WolfTests : GameTest
     }
 
     [Fact]
+    public void SneakWithNoTreeTowardsThePlayerFleesAndHides()
+    {
+        WolfWorld w = Build(At(0, 40));
+        w.Enter(w.Zone(Vector3.zero, WolfBehaviorState.SneakingTowardsThePlayer, new WolfSneakTowardsPlayerData { m_maxTreesToHideBehind = 3, m_aggressiveAttackDistance = 8 }));
+        w.Run(30, () => w.Hidden);
+        Assert.True(w.Hidden);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void SneakAttacksWhenThePlayerComesWithinItsDistanceThenFleesAndHides()
     {
         WolfWorld w = SneakScene(3, 30);
@@ -284,15 +294,18 @@ public class WolfTests : GameTest
     }
 
     [Theory]
-    [InlineData(WolfBehaviorState.PerformingAggressiveAttack)]
-    [InlineData(WolfBehaviorState.FleeOrRunAway)]
-    [InlineData(WolfBehaviorState.SearchingForSuddenAppearance)]
-    [InlineData(WolfBehaviorState.Hidden)]
-    public void AStateEndedByANewZoneLetsThePatrolStart(WolfBehaviorState first)
+    [InlineData(WolfBehaviorState.PerformingAggressiveAttack, null)]
+    [InlineData(WolfBehaviorState.FleeOrRunAway, null)]
+    [InlineData(WolfBehaviorState.SearchingForSuddenAppearance, null)]
+    [InlineData(WolfBehaviorState.Hidden, null)]
+    [InlineData(WolfBehaviorState.PerformingAggressiveAttack, "no data in PerformAggressiveAttack")]
+    [InlineData(WolfBehaviorState.SneakingTowardsThePlayer, "no data in SneakTowardsThePlayer")]
+    [InlineData(WolfBehaviorState.PatrollingInArea, "no data in PatrolInArea")]
+    public void AStateEndedByANewZoneLetsThePatrolStart(WolfBehaviorState first, string missingData)
     {
         WolfWorld w = Build(At(0, 20));
         var area = Area(At(0, 100), 20, new[] { At(0, 95) }, new[] { At(0, 105) });
-        object data = first == WolfBehaviorState.PerformingAggressiveAttack ? new WolfAggressiveAttackData { m_maxDist = 30 } // flee, hidden: none
+        object data = first == WolfBehaviorState.PerformingAggressiveAttack && missingData == null ? new WolfAggressiveAttackData { m_maxDist = 30 } // flee, hidden: none
             : (object)new WolfSuddenAppearanceData { m_spawnArea = SpawnArea(At(0, -20)), m_minDelay = 1, m_maxDelay = 2 };
         w.Enter(w.Zone(At(0, -5), first, data));
         w.Run(0.5f);
@@ -300,7 +313,7 @@ public class WolfTests : GameTest
         w.Run(15, () => w.Wolf.transform.position.z > 100);
         w.Run(1);
         Assert.Equal(3f, w.Animator.GetFloat("navSpeed"), 1);
-        Assert.Empty(Errors);
+        Assert.Equal(missingData == null ? new string[0] : new[] { missingData }, Errors);
     }
 
     [Fact]

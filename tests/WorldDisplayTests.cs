@@ -13,6 +13,7 @@ public class WorldDisplayTests : GameTest
         GameObject holder = Go("Holder", active: false), candle = Go("Candle", Vector3.up, holder), flame = Go("Flame", parent: candle);
         var f = holder.AddComponent<LazyRotateAndFollow>();
         f.m_masterObject = master;
+        f.m_maxRotationDifference = 30;
         CoreScene.Set(f, "m_candleObject", candle);
         CoreScene.Set(f, "m_candleObjectLightEffect", flame);
         holder.SetActive(true);
@@ -20,14 +21,21 @@ public class WorldDisplayTests : GameTest
         master.position = new Vector3(4, 2, 0);
         Engine.Step();
         Assert.True(holder.transform.position == master.position && holder.transform.rotation == master.rotation);
+        Engine.Run(0.2f);
+        master.rotation = Quaternion.Euler(0, 60, 0);
+        Engine.Step();
+        Assert.Equal(40f, holder.transform.eulerAngles.y, 2);
+        master.rotation = Quaternion.Euler(0, 100, 0);
+        Engine.Step();
+        Assert.Equal(80f, holder.transform.eulerAngles.y, 2);
         f.BlowOutAndDisable();
         Assert.False(flame.activeSelf);
         Engine.Run(1.9f);
         Assert.True(candle.transform.localPosition == Vector3.up);
         Engine.Run(1.1f);
-        Assert.InRange(candle.transform.localPosition.y, -2.3f, -1.7f);
+        Assert.InRange(candle.transform.localPosition.y, -1.8f, -1.2f);
         Assert.True(Engine.RunUntil(() => !holder.activeSelf, 1.1f));
-        Assert.True(candle.transform.localPosition == new Vector3(0, -5f, 0));
+        Assert.True(candle.transform.localPosition == new Vector3(0, -4f, 0));
         holder.SetActive(true);
         Assert.True(flame.activeSelf && candle.transform.localPosition == Vector3.up);
     }
