@@ -50,7 +50,7 @@ public abstract class CurveDesigner : MonoBehaviour {
         const int SUBDIVISIONS = 10;
         int endIndex = m_controlPoints.Length - 1;
         int vertexCount = endIndex * SUBDIVISIONS + 1;
-        float invVertCount = vertexCount - 1.0f;
+        float lastVertexIndex = vertexCount - 1.0f;
         Vector3 v0 = m_interpCurve.GetValueAt(0);
         Vector3 v1 = Vector3.zero;
         // This starts at MaxValue so that the first sample already exceeds the threshold and draws
@@ -58,7 +58,7 @@ public abstract class CurveDesigner : MonoBehaviour {
         float accum = float.MaxValue;
         for (int v = 1; v < vertexCount; v++)
         {
-            float delta = v / invVertCount;
+            float delta = v / lastVertexIndex;
             v1 = m_interpCurve.GetValueAt(delta);
             Gizmos.DrawLine(v0, v1);
             accum += Vector3.Distance(v0, v1);

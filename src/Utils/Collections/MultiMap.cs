@@ -78,7 +78,7 @@ namespace Utils.Collections {
         }
 
         /// <summary>
-        /// Gets a value indicating whether this multimap has values.
+        /// Gets a value indicating whether this multimap has no values.
         /// </summary>
         /// <returns>true if there are no value lists with values in them, false otherwise.</returns>
         public bool IsEmpty {

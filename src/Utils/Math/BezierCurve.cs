@@ -60,13 +60,12 @@ namespace Utils.Math
         {
             int endIndex = m_controlPoints.Length - 1;
             int vertexCount = endIndex * subdivisionFactor + 1;
-            // Despite its name, this holds vertexCount - 1, the divisor, so the last vertex
-            // samples t = 1 exactly.
-            float invVertCount = vertexCount - 1.0f;
+            // The divisor is vertexCount - 1, so the last vertex samples t = 1 exactly.
+            float lastVertexIndex = vertexCount - 1.0f;
             lr.SetVertexCount(vertexCount);
             for (int i = 0; i < vertexCount; i++)
             {
-                lr.SetPosition(i, GetValueAt(i / invVertCount));
+                lr.SetPosition(i, GetValueAt(i / lastVertexIndex));
             }
         }
     }

@@ -125,7 +125,7 @@ namespace Utils.Math
             lr.SetVertexCount(vertexCount);
             for (int i = 0; i < vertexCount; i++)
             {
-                lr.SetPosition(i, GetValueAt((float)i / (float)(vertexCount - 1)));
+                lr.SetPosition(i, GetValueAt((float)i / (vertexCount - 1)));
             }
         }
 

@@ -128,11 +128,11 @@ namespace Utils.Math
         {
             int endIndex = m_controlPoints.Length - 1;
             int vertexCount = endIndex * subdivisionFactor + 1;
-            float invVertCount = vertexCount - 1.0f;
+            float lastVertexIndex = vertexCount - 1.0f;
             lr.SetVertexCount(vertexCount);
             for (int i = 0; i < vertexCount; i++)
             {
-                lr.SetPosition(i, GetValueAt(i / invVertCount));
+                lr.SetPosition(i, GetValueAt(i / lastVertexIndex));
             }
         }
     }
