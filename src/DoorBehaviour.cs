@@ -9,7 +9,7 @@ using UnityEngine;
 public class DoorBehaviour : MonoBehaviour {
     // needed to control how many animation are simultaneously running
     private int m_animationRunning;
-    // to init position upon load
+    // to init rotation upon load
     private Quaternion m_initialRot;
 
     [SerializeField]

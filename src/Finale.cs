@@ -42,7 +42,7 @@ public class Finale : MonoBehaviour
     /// </summary>
     private readonly Vector3 HIDDEN_POS = new Vector3(-187.7f, 46.0f, -166.1f);
 
-    #region OwlAnimatorHashes
+    #region WolfAnimatorHashes
     private readonly int ANIPARAM_NAVSPEED = Animator.StringToHash("navSpeed");
     private readonly int ANITRIGGER_START_ATTACK = Animator.StringToHash("startAttack");
     private readonly int ANITRIGGER_END_ATTACK = Animator.StringToHash("endAttack");

@@ -62,7 +62,7 @@ public class KitchenScene : MonoBehaviour
     public WolfTrigger m_wolfTrigger01;
     public WolfTrigger m_wolfTrigger02;
 
-    #region OwlAnimatorHashes
+    #region WolfAnimatorHashes
     private readonly int ANIPARAM_NAVSPEED = Animator.StringToHash("navSpeed");
     private readonly int ANITRIGGER_START_ATTACK = Animator.StringToHash("startAttack");
     private readonly int ANITRIGGER_END_ATTACK = Animator.StringToHash("endAttack");

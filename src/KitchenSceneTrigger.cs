@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Trigger zone that starts the kitchen scene once, the first time an object tagged "Player" enters
-/// it.
+/// Trigger zone that runs its DoTheKitchenScene coroutine once, the first time an object tagged
+/// "Player" enters it.
 /// </summary>
 public class KitchenSceneTrigger : MonoBehaviour
 {
