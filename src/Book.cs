@@ -98,7 +98,7 @@ public class Book : MonoBehaviour
         m_page0backSide.material.mainTextureScale = new Vector2(0.5f, 1);
         m_page0backSide.material.mainTextureOffset = new Vector2(0, 0);
 
-        m_page1frontSide.material.mainTexture = (RenderTexture)m_pageRT[0];
+        m_page1frontSide.material.mainTexture = m_pageRT[0];
         m_page1frontSide.material.mainTextureScale = new Vector2(0.5f, 1);
         m_page1frontSide.material.mainTextureOffset = new Vector2(0.5f, 0);
 
@@ -110,7 +110,7 @@ public class Book : MonoBehaviour
         m_page1backSide.material.mainTextureScale = new Vector2(0.5f, 1);
         m_page1backSide.material.mainTextureOffset = new Vector2(0, 0);
                       
-        m_page2frontSide.material.mainTexture = (RenderTexture)m_pageRT[1];
+        m_page2frontSide.material.mainTexture = m_pageRT[1];
         m_page2frontSide.material.mainTextureScale = new Vector2(0.5f, 1);
         m_page2frontSide.material.mainTextureOffset = new Vector2(0.5f, 0);
 
@@ -187,11 +187,11 @@ public class Book : MonoBehaviour
 
     bool IsBookAnimationIdle()
     {
-        AnimatorStateInfo bookAnimStateInfo = m_bookAnimator.GetCurrentAnimatorStateInfo(0);
+        AnimatorStateInfo animStateInfo = m_bookAnimator.GetCurrentAnimatorStateInfo(0);
         // Idle only counts once the opened or closed state has played past 99% of its length; a
         // trigger fired mid-transition would otherwise be queued against the wrong state.
-        bool bookOpenAnimationFinished = bookAnimStateInfo.fullPathHash == BOOK_OPENED_HASH && bookAnimStateInfo.normalizedTime > .99f;
-        bool bookCloseAnimationFinished = bookAnimStateInfo.fullPathHash == BOOK_CLOSED_HASH && bookAnimStateInfo.normalizedTime > .99f;
+        bool bookOpenAnimationFinished = animStateInfo.fullPathHash == BOOK_OPENED_HASH && animStateInfo.normalizedTime > .99f;
+        bool bookCloseAnimationFinished = animStateInfo.fullPathHash == BOOK_CLOSED_HASH && animStateInfo.normalizedTime > .99f;
         if (false == bookOpenAnimationFinished && false == bookCloseAnimationFinished)
         {
             return false;
@@ -199,17 +199,17 @@ public class Book : MonoBehaviour
            
         // Both page animators must also rest fully on their left or right pose, or flipping is
         // blocked.
-        bookAnimStateInfo = m_pageAnimator.GetCurrentAnimatorStateInfo(0);
-        bool pageLeftFinished =  bookAnimStateInfo.fullPathHash == PAGE_LEFT_HASH && bookAnimStateInfo.normalizedTime > .99f;
-        bool pageRightFinished = bookAnimStateInfo.fullPathHash == PAGE_RIGHT_HASH && bookAnimStateInfo.normalizedTime > .99f;
+        animStateInfo = m_pageAnimator.GetCurrentAnimatorStateInfo(0);
+        bool pageLeftFinished =  animStateInfo.fullPathHash == PAGE_LEFT_HASH && animStateInfo.normalizedTime > .99f;
+        bool pageRightFinished = animStateInfo.fullPathHash == PAGE_RIGHT_HASH && animStateInfo.normalizedTime > .99f;
         if (false == pageLeftFinished && false == pageRightFinished)
         {
             return false;
         }        
         
-        bookAnimStateInfo = m_secondPageAnimator.GetCurrentAnimatorStateInfo(0);
-        pageLeftFinished = bookAnimStateInfo.fullPathHash == PAGE_LEFT_HASH && bookAnimStateInfo.normalizedTime > .99f;
-        pageRightFinished = bookAnimStateInfo.fullPathHash == PAGE_RIGHT_HASH && bookAnimStateInfo.normalizedTime > .99f;
+        animStateInfo = m_secondPageAnimator.GetCurrentAnimatorStateInfo(0);
+        pageLeftFinished = animStateInfo.fullPathHash == PAGE_LEFT_HASH && animStateInfo.normalizedTime > .99f;
+        pageRightFinished = animStateInfo.fullPathHash == PAGE_RIGHT_HASH && animStateInfo.normalizedTime > .99f;
         if (false == pageLeftFinished && false == pageRightFinished)
         {
             return false;

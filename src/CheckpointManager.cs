@@ -585,8 +585,7 @@ public class CheckpointManager : MonoBehaviour {
         {
             // The colour runs from yellow at index 0 to magenta at the last index. A single
             // checkpoint divides by zero.
-            Color c = Color.Lerp(Color.yellow, Color.magenta, i / (m_checkpoints.Length-1f));
-            Gizmos.color = c;
+            Gizmos.color = Color.Lerp(Color.yellow, Color.magenta, i / (m_checkpoints.Length-1f));
             Gizmos.DrawSphere(m_checkpoints[i].transform.position, 5);
         }
     }

@@ -9,7 +9,7 @@ public class NextCheckpointIndicator : MonoBehaviour
 	public Transform m_indicator;
 
 	private float m_ak;
-	private bool m_nullLastFrame;
+	private bool m_hiddenLastFrame;
 
 	void Start()
 	{
@@ -21,9 +21,9 @@ public class NextCheckpointIndicator : MonoBehaviour
 	{
 		Checkpoint nextCheckpoint = CheckpointManager.Instance.GetNextCheckpoint();
 
-		bool isNull = (null == nextCheckpoint || !CheckpointManager.Instance.ShouldShowCheckpointIndicator);
+		bool hideIndicator = (null == nextCheckpoint || !CheckpointManager.Instance.ShouldShowCheckpointIndicator);
 
-		if (!isNull)
+		if (!hideIndicator)
 		{
 			Vector3 flatForward = new Vector3(m_player.transform.forward.x, 0f, m_player.transform.forward.z).normalized;
 			Vector3 dirToCheckpoint = nextCheckpoint.transform.position - m_player.transform.position;
@@ -45,15 +45,15 @@ public class NextCheckpointIndicator : MonoBehaviour
 		}
 
 		// Active state is only toggled on changes, so it is not reset every frame.
-		if (isNull && !m_nullLastFrame)
+		if (hideIndicator && !m_hiddenLastFrame)
 		{
 			m_indicator.gameObject.SetActive(false);
 		}
-		else if (!isNull && m_nullLastFrame)
+		else if (!hideIndicator && m_hiddenLastFrame)
 		{
 			m_indicator.gameObject.SetActive(true);
 		}
 
-		m_nullLastFrame = isNull;
+		m_hiddenLastFrame = hideIndicator;
 	}
 }

@@ -91,8 +91,7 @@ public class TransitionManager : MonoBehaviour
             // request's callback and not an earlier one.
             m_screenShotFinished = false;
             StartCoroutine(GoToMenuCR(finishedTransitionCallback));
-            System.Action d = NotifyScreenShotFinished;
-            CheckpointManager.Instance.BackToBook(reason, d);
+            CheckpointManager.Instance.BackToBook(reason, NotifyScreenShotFinished);
 
             Debug.Log("TransitionManager GoToMenu: reason " + reason.ToString());
         }
@@ -151,21 +150,21 @@ public class TransitionManager : MonoBehaviour
     /// </summary>
     void SetActiveBookRayEffect(bool b)
     {
-        foreach (var m_sunShaft in m_sunShafts)
+        foreach (var sunShaft in m_sunShafts)
         {
-            m_sunShaft.enabled = b;
+            sunShaft.enabled = b;
 
-            if (m_sunShaft.CurrentBookEffect == BookEffects.ParticleFX)
+            if (sunShaft.CurrentBookEffect == BookEffects.ParticleFX)
             {
-                m_sunShaft.SetEffect(BookEffects.AllFX);
+                sunShaft.SetEffect(BookEffects.AllFX);
             }
             else
             {
-                m_sunShaft.SetEffect(BookEffects.GodrayFX);
+                sunShaft.SetEffect(BookEffects.GodrayFX);
             }
 
-            m_sunShaft.sunShaftBlurRadius = m_sunShaftBlurRadiusCurve.Evaluate(0);
-            m_sunShaft.sunShaftIntensity = m_sunSahftIntensityCurve.Evaluate(0);
+            sunShaft.sunShaftBlurRadius = m_sunShaftBlurRadiusCurve.Evaluate(0);
+            sunShaft.sunShaftIntensity = m_sunSahftIntensityCurve.Evaluate(0);
         }
     }
 
@@ -174,10 +173,10 @@ public class TransitionManager : MonoBehaviour
     /// </summary>
     void UpdateBookRayEffect(float f)
     {
-        foreach (var m_sunShaft in m_sunShafts)
+        foreach (var sunShaft in m_sunShafts)
         {
-            m_sunShaft.sunShaftBlurRadius = m_sunShaftBlurRadiusCurve.Evaluate(f);
-            m_sunShaft.sunShaftIntensity = m_sunSahftIntensityCurve.Evaluate(f);
+            sunShaft.sunShaftBlurRadius = m_sunShaftBlurRadiusCurve.Evaluate(f);
+            sunShaft.sunShaftIntensity = m_sunSahftIntensityCurve.Evaluate(f);
         }
     }
 
