@@ -86,10 +86,10 @@ public class DeerTrigger : MonoBehaviour
     /// </summary>
     void get_angles_from_direction_yaw_pitch(Vector3 direction, out float leftrightAngle, out float updownAngle)
     {
-        Vector3 dirNorm = new Vector3(direction.x, 0, direction.z);
-        float noak = dirNorm.magnitude;
+        Vector3 dirHorizontal = new Vector3(direction.x, 0, direction.z);
+        float horizontalLength = dirHorizontal.magnitude;
 
-        updownAngle = Mathf.Atan2(direction.y, noak);
+        updownAngle = Mathf.Atan2(direction.y, horizontalLength);
         leftrightAngle = -Mathf.Atan2(direction.x, -direction.z);
     }
 

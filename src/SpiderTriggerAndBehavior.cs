@@ -53,7 +53,7 @@ public class SpiderTriggerAndBehavior : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only repaths when the agent is idle and the target moved more than 2 units (sqrMagnitude 4),
+    /// Only repaths when no path is pending and the target moved more than 2 units (sqrMagnitude 4),
     /// avoiding a new path request every frame.
     /// </summary>
     void SetNavDestination(Vector3 target)

@@ -140,10 +140,10 @@ public class WolfBehavior : MonoBehaviour {
 
 	void OnDrawGizmos() {
 		// Draws trees in range as yellow spheres and marks the tree at list index 2 in red.
-		Collider closestToPlayer = GetNthNearestColliderTowardsPlayer(2);
+		Collider thirdNearestTowardsPlayer = GetNthNearestColliderTowardsPlayer(2);
 
 		foreach (Collider c in m_collidersInRange) {
-			if (c == closestToPlayer) {
+			if (c == thirdNearestTowardsPlayer) {
 				Gizmos.color = Color.red;
 			} else {
 				Gizmos.color = Color.yellow;
@@ -186,9 +186,9 @@ public class WolfBehavior : MonoBehaviour {
 	}
 
 	private Vector3 GetDirectionFromColliderToPlayer(Collider collider) {
-		Vector3 vPlayerToCollider = m_playerTransform.position - collider.transform.position;
+		Vector3 vColliderToPlayer = m_playerTransform.position - collider.transform.position;
 
-		return vPlayerToCollider.normalized;
+		return vColliderToPlayer.normalized;
 	}
 
 	/// <summary>
@@ -258,9 +258,9 @@ public class WolfBehavior : MonoBehaviour {
 	/// its centre.
 	/// </summary>
 	private Vector3 GetPositionAtTheBackSideOfCollider(Collider collider) {
-		Vector3 playerToCollider = GetDirectionFromColliderToPlayer(collider);
+		Vector3 colliderToPlayer = GetDirectionFromColliderToPlayer(collider);
 
-		return collider.transform.position - playerToCollider * collider.bounds.extents.x;
+		return collider.transform.position - colliderToPlayer * collider.bounds.extents.x;
 	}
 
 	private void SwitchWolfStateTo(WolfBehaviorState targetState) {
@@ -290,10 +290,10 @@ public class WolfBehavior : MonoBehaviour {
 	/// </summary>
 	private void SetNavDestination(Vector3 target) {
 		if (!m_navAgent.pathPending) {
-			float distance = (m_lastTarget - target).sqrMagnitude;
+			float sqrDistance = (m_lastTarget - target).sqrMagnitude;
 
 			// The comparison uses squared distances, so 2*2 means 2 world units.
-			if (distance > 2*2) {
+			if (sqrDistance > 2*2) {
 				m_navAgent.destination = target;
 				m_lastTarget = target;
 			}

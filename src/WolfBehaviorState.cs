@@ -1,5 +1,5 @@
 /// <summary>
-/// The wolf's states; each but None and Idle runs as one coroutine of WolfBehavior.
+/// The wolf's states; each but None, Idle and Hidden runs as one coroutine of WolfBehavior.
 /// </summary>
 public enum WolfBehaviorState
 {

@@ -37,9 +37,9 @@ public class WolfSpawnArea : MonoBehaviour
             // For unit vectors the dot product is the cosine of the angle between them. With
             // cosOfAngle 0, only points more than 90 degrees from the player's forward are
             // accepted.
-            float angleWithPlayerView = Vector3.Dot(m_playerTransform.forward, directionToSpawnPoint.normalized);
+            float cosAngleWithPlayerView = Vector3.Dot(m_playerTransform.forward, directionToSpawnPoint.normalized);
 
-            if (angleWithPlayerView < cosOfAngle)
+            if (cosAngleWithPlayerView < cosOfAngle)
             {
                 Debug.DrawRay(m_playerTransform.position, directionToSpawnPoint, Color.yellow, 1f);
                 numChosenSpawnPoints++;
