@@ -15,7 +15,7 @@ public class HUDFPS : UnityEngine.MonoBehaviour
     void Start()
     {
 
-        if (!(bool)GetComponent<UnityEngine.GUIText>())
+        if (!GetComponent<UnityEngine.GUIText>())
         {
             UnityEngine.Debug.Log("UtilityFramesPerSecond needs a GUIText component!");
             enabled = false;

@@ -21,7 +21,7 @@ public class LightAudioTrigger : MonoBehaviour
 
 	void OnTriggerEnter(Collider other)
 	{
-		// A player who already has light deactivates the zone without hearing the sound.
+		// Once the player has light, any collider entering deactivates the zone without the sound.
 		if (!GaymeVariables.HasLight)
 		{
 			if (other.tag == "Player" && !m_hasPlayed)

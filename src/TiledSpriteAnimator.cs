@@ -15,7 +15,7 @@ public class TiledSpriteAnimator : MonoBehaviour {
 	public int m_pauseBetweenLoops = 0;
 	public bool m_disableInPauseBetweenLoops;
 
-	private float m_hz;
+	private float m_secondsPerFrame;
 	private float m_startTime;
 	private int m_countPlusPause;
 	private readonly List<Vector2> m_offsets = new List<Vector2>();
@@ -23,7 +23,7 @@ public class TiledSpriteAnimator : MonoBehaviour {
 	private void Start()
 	{
 		// Seconds per frame; an fps of zero gives infinity.
-		m_hz = 1.0f / m_fps;
+		m_secondsPerFrame = 1.0f / m_fps;
 
 		float horizontalTileSize = 1f / m_horizontalTiles;
 		float verticalTileSize = 1f / m_verticalTiles;
@@ -79,9 +79,7 @@ public class TiledSpriteAnimator : MonoBehaviour {
 	private int GetFrame()
 	{
 		float elapsed = Time.time - m_startTime;
-		int frame = (int)(elapsed / m_hz);
-		
-		return frame;
+		return (int)(elapsed / m_secondsPerFrame);
 	}
 	
 	public Vector2 GetCurrentOffset()

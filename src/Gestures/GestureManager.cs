@@ -944,7 +944,7 @@ public class GestureManager : MonoBehaviour
 	/// <summary>
 	/// Sets the begin frame data.
 	/// </summary>
-	/// <param name="fingerId">An active data index.</param>
+	/// <param name="fingerId">A finger id.</param>
 	/// <param name="time">The timestamp.</param>
 	/// <param name="deltaTime">The elapsed time since the last touch of the finger.</param>
 	/// <param name="pos">The position where the finger was placed down.</param>
@@ -967,8 +967,6 @@ public class GestureManager : MonoBehaviour
 
 		// these are required in case SetCurrentFrameData will not set them
 		m_fingerData[fingerId].m_currentPos = pos;
-		// Set before SetCurrentFrameData so that the total-distance math measures from the begin
-		// position on this frame.
 		m_fingerData[fingerId].m_currentTimestamp = time;
 
 		// update the current frame, which sets the current Begin* values
@@ -978,7 +976,7 @@ public class GestureManager : MonoBehaviour
 	/// <summary>
 	/// Sets the end frame data.
 	/// </summary>
-	/// <param name="fingerId">An active data index.</param>
+	/// <param name="fingerId">A finger id.</param>
 	/// <param name="time">The timestamp.</param>
 	/// <param name="deltaTime">The elapsed time since the last touch of the finger.</param>
 	/// <param name="pos">The position where the finger was placed up.</param>
@@ -1018,7 +1016,7 @@ public class GestureManager : MonoBehaviour
 	/// <summary>
 	/// Sets the current frame data.
 	/// </summary>
-	/// <param name="fingerId">An active data index.</param>
+	/// <param name="fingerId">A finger id.</param>
 	/// <param name="time">The timestamp.</param>
 	/// <param name="deltaTime">The elapsed time since the last touch of the finger.</param>
 	/// <param name="pos">The last known position for the finger.</param>
@@ -1081,7 +1079,7 @@ public class GestureManager : MonoBehaviour
 	/// <summary>
 	/// Sets the gesture data's gesture type.
 	/// </summary>
-	/// <param name="fingerId">An active data index.</param>
+	/// <param name="fingerId">A finger id.</param>
 	/// <param name="gestureType">Gesture type.</param>
 	private void SetGestureType(int fingerId, GestureType gestureType) {
 		// There is no bounds check; callers pass ids below m_maxTouches.
