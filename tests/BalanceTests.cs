@@ -8,7 +8,7 @@ public class BalanceTests : GameTest
     GameObject indicator;
     Transform needle;
 
-    /// <summary>The core scene's beam, 6 long along +z, switched on as the fallen trunk does; the player stands at z or faces back from it.</summary>
+    /// <summary>The core scene's beam, 6 long along +z, switched on as the fallen trunk does; the player stands at playerAt, facing along +z or, with yaw 180, back along it.</summary>
     void Beam(Vector3 playerAt, float yaw = 0)
     {
         s = CoreScene.Build();

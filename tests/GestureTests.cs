@@ -75,7 +75,7 @@ public class GestureTests : GameTest
         Assert.Equal(15f * 60f, gm.GetVelocity(0), 1);
         Assert.Equal(GestureMajorDirection.Right, gm.GetTotalMajorDirection(0));
 
-        Mouse(120, 130); // still a drag, even back within the tap distance of nothing
+        Mouse(120, 130); // still a drag
         Assert.Equal(GestureMajorDirection.Up, gm.GetDeltaMajorDirection(0));
         Assert.Equal(new Vector2(15, 30), gm.GetDirection(0));
 

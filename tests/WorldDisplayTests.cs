@@ -66,7 +66,7 @@ public class WorldDisplayTests : GameTest
         Assert.True(y.transform.forward == new Vector3(0.6f, 0, 0.8f));
     }
 
-    /// <summary>The tile index shown on 12 animation frames at 10 fps, sampled mid-frame; -1 while hidden.</summary>
+    /// <summary>The tile index shown on 12 animation frames at 10 fps, sampled mid-frame; -1 minus the tile index while hidden.</summary>
     static int[] Play(bool loop, TiledSpritesOrder order)
     {
         GameObject g = Go("Sprite", active: false);

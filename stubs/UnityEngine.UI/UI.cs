@@ -18,10 +18,7 @@ namespace UnityEngine.UI
         public Color color = Color.white;
     }
 
-    public class Text : Graphic
-    {
-        public string text = "";
-    }
+    public class Text : Graphic { }
 
     public class RawImage : Graphic
     {

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public int fullPathHash;
         public float normalizedTime;
-        public float length;
     }
 
     /// <summary>What the controller asset would give: states by full path name.</summary>
@@ -77,14 +76,10 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { m_triggers.Add(id); }
-        public void ResetTrigger(string name) { m_triggers.Remove(StringToHash(name)); }
-        public void ResetTrigger(int id) { m_triggers.Remove(id); }
-        public void SetFloat(string name, float v) { m_floats[StringToHash(name)] = v; }
         public void SetFloat(int id, float v) { m_floats[id] = v; }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; return m_floats.TryGetValue(id, out v) ? v : 0f; }
         public void SetBool(string name, bool v) { m_bools[StringToHash(name)] = v; }
-        public void SetBool(int id, bool v) { m_bools[id] = v; }
         public bool GetBool(string name) { bool v; return m_bools.TryGetValue(StringToHash(name), out v) && v; }
         /// <summary>The current state's full path name.</summary>
         public string CurrentStateName { get { string n = null; if (m_table != null) m_table.m_names.TryGetValue(m_state, out n); return n; } }
@@ -95,7 +90,6 @@ namespace UnityEngine
             return new AnimatorStateInfo
             {
                 fullPathHash = m_state,
-                length = len,
                 normalizedTime = len > 0 ? m_stateTime / len : 1f
             };
         }
@@ -129,26 +123,23 @@ namespace UnityEngine
         Vector3 m_destination;
         bool m_hasDestination, m_stopped;
         public float speed = 3.5f, baseOffset;
-        public Vector3 velocity { get; private set; }
         public bool pathPending { get { return false; } }
         public Vector3 destination { get { return m_destination; } set { SetDestination(value); } }
         public bool SetDestination(Vector3 target) { m_destination = target; m_hasDestination = true; return true; }
         public float remainingDistance { get { return m_hasDestination ? Flat(m_destination - transform.position).magnitude : 0f; } }
         public bool isStopped { get { return m_stopped; } set { m_stopped = value; } }
-        public void Stop() { m_stopped = true; velocity = Vector3.zero; }
+        public void Stop() { m_stopped = true; }
         public void Resume() { m_stopped = false; }
         static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0, v.z); }
 
         internal void Advance(float dt)
         {
-            velocity = Vector3.zero;
             if (!enabled || m_stopped || !m_hasDestination) return;
             Vector3 to = Flat(m_destination - transform.position);
             float dist = to.magnitude;
             if (dist <= 1e-4f) return;
             Vector3 step = to / dist * Mathf.Min(speed * dt, dist);
             transform.position += step;
-            velocity = dt > 0 ? step / dt : Vector3.zero;
             transform.rotation = Quaternion.LookRotation(to);
         }
     }

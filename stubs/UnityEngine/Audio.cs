@@ -27,6 +27,5 @@ namespace UnityEngine
                 return loop || Time.time - m_startedAt < clip.length;
             }
         }
-        public float time { get { return isPlaying ? (Time.time - m_startedAt) % Mathf.Max(clip.length, 1e-6f) : 0f; } }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop (UnityEngine): the host (the example or a test) calls
 // Engine.Step to run one frame in the engine's order, with lifecycle messages found by name,
-// coroutines, delayed destruction and Instantiate. Time, Input, Screen, Debug and Application
-// live here too.
+// coroutines, delayed destruction and Instantiate. Time, Screen, Debug and Application live
+// here too.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -367,7 +367,6 @@ namespace UnityEngine
         public static void LogException(Exception e) { Write(LogType.Exception, e.ToString()); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
     }
 

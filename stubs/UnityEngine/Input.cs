@@ -32,7 +32,6 @@ namespace UnityEngine
 
         // the host's side, for the next step
         public static void SetKey(KeyCode key, bool held) { Set(Key(key), held); }
-        public static void SetKey(string name, bool held) { Set(Key(name), held); }
         public static void SetMouseButton(int button, bool held) { Set("mouse:" + button, held); }
         public static void SetMousePosition(Vector3 position) { s_nextMouse = position; }
         public static void SetButton(string name, bool held) { Set("button:" + name, held); }

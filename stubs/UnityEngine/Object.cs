@@ -32,9 +32,6 @@ namespace UnityEngine
         /// <summary>Destroys at the end of the frame, or once t seconds of game time have passed.</summary>
         public static void Destroy(Object obj, float t = 0f) { Engine.ScheduleDestroy(obj, t); }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
-        public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Clone(original, position, rotation); }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
@@ -72,7 +69,6 @@ namespace UnityEngine
             Engine.Register(this);
             foreach (Type t in components) AddComponent(t);
         }
-        internal GameObject(string name, bool bare) { this.name = name; }
 
         public Transform transform { get { return m_transform; } }
         public GameObject gameObject { get { return this; } }
@@ -90,7 +86,6 @@ namespace UnityEngine
             if (before != activeInHierarchy) Engine.ActiveChanged(this, !before);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -107,7 +102,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return m_components.FirstOrDefault(c => !c.m_destroyed && type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return m_components.Where(c => !c.m_destroyed && c is T).Cast<T>().ToArray(); }
-        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
         public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren<Component>(false).Where(type.IsInstanceOfType).ToArray(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -134,10 +128,8 @@ namespace UnityEngine
         public Transform transform { get { return m_gameObject.m_transform; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
         public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_gameObject.tag == t; }
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-        public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public Component[] GetComponentsInChildren(Type type) { return m_gameObject.GetComponentsInChildren(type); }
         internal virtual void CopyState(Component source) { }
@@ -164,7 +156,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_waitFor;          // the current yield value
         internal float m_resumeAt;          // for WaitForSeconds
-        internal int m_resumeFrame;         // for null
+        internal int m_resumeFrame;         // the first frame it may resume in
         internal bool m_done;
         internal Coroutine m_waitingParent;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }

@@ -95,8 +95,6 @@ namespace UnityEngine
     {
         public Vector3 velocity, angularVelocity;
         public bool useGravity = true, isKinematic, detectCollisions = true;
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
             if (!s_shaders.TryGetValue(name, out s)) s_shaders[name] = s = new Shader(name);
             return s;
         }
-        public bool isSupported { get { return true; } }
     }
 
     public class Material : Object
@@ -33,7 +32,6 @@ namespace UnityEngine
         public void SetColor(string n, Color v) { m_props[n] = v; }
         public Color GetColor(string n) { return Get(n, Color.white); }
         public void SetVector(string n, Vector4 v) { m_props[n] = v; }
-        public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
         public void SetTexture(string n, Texture v) { m_props[n] = v; }
         public Texture GetTexture(string n) { return Get<Texture>(n, null); }
         public void SetTextureOffset(string n, Vector2 v) { m_props[n + "_ST.offset"] = v; }
@@ -152,7 +150,7 @@ namespace UnityEngine
         public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera"); } }
         public RenderTexture targetTexture;
         public int cullingMask = -1;
-        public float farClipPlane = 1000f, nearClipPlane = 0.3f, fieldOfView = 60f;
+        public float farClipPlane = 1000f, fieldOfView = 60f;
         public Rect pixelRect = new Rect(0, 0, 1920, 1080);
         public DepthTextureMode depthTextureMode;
         public float aspect { get { return pixelRect.height == 0 ? 1 : pixelRect.width / pixelRect.height; } }
