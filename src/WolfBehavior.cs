@@ -438,7 +438,7 @@ public class WolfBehavior : MonoBehaviour {
 	}
 
 	private bool CanAttackPlayer() {
-		return m_distanceToPlayer < 6.0f;
+		return m_distanceToPlayer < AGGRO_ATTACK_JUMP_DIST;
 	}
 
 	/// <summary>
